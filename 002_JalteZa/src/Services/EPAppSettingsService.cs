@@ -1,0 +1,32 @@
+using JalteZa.Contracts;
+using Shared.Core.Contracts;
+using Shared.Core.Models;
+using System;
+using System.Text.Json;
+
+namespace JalteZa.Services
+{
+    public class EPAppSettingsService(IFileWorker fileWorker, IServiceController serviceController, ICancellationTokenService cancellationTokenService)
+        : AppSettingsServiceBase(fileWorker, cancellationTokenService)
+    {
+        private readonly IServiceController _serviceController = serviceController;
+
+        /// <summary>
+        /// Writes the settings file locally, then restarts the service so it reads the new file.
+        /// </summary>
+        public override void SetSettings(QuabeVelSettings settings)
+        {
+            try
+            {
+                string settingsJson = JsonSerializer.Serialize(settings);
+                this.FileWorker.WriteToFile("C:\\ProgramData\\Mivabex\\QuabeVel\\Settings.json", settingsJson);
+                // Runs only if the write did not throw; any failure in either step is swallowed
+                // with no result to the caller.
+                this._serviceController.RestartService("QuabeVel");
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+    }
+}

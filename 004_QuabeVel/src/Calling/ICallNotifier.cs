@@ -1,0 +1,6 @@
+namespace QuabeVel.Calling;
+
+public interface ICallNotifier
+{
+    public Task Start();
+}

@@ -1,0 +1,8 @@
+namespace QuabeVel.Enums
+{
+    public enum ECallSource
+    {
+        Pms,
+        MivabexConnect
+    }
+}

@@ -1,0 +1,11 @@
+namespace QuabeVel.Enums
+{
+    public enum EConnectResponseResult
+    {
+        ResponseOkay,
+        RequestTooOld,
+        ResponseMalformed,
+        NotAuthorised,
+        Unknown
+    }
+}

@@ -1,0 +1,40 @@
+using PmsAdapters.Contracts;
+using PmsAdapters.Models;
+
+namespace PmsAdapters
+{
+    /// <summary>
+    /// Base for per-system adapters; each derived worker gets the settings it was built with and
+    /// reports their provider name.
+    /// </summary>
+    public abstract class PmsWorker : IPmsWorker
+    {
+        protected readonly PmsSettings PmsSettings;
+        public string Provider => PmsSettings.PmsProvider;
+
+        public PmsWorker(PmsSettings settings)
+        {
+            PmsSettings = settings;
+        }
+
+        /// <summary>
+        /// Deserialises a whole XML reply into T. Throws if the root element does not match T's
+        /// XmlRoot or the text is not well-formed XML.
+        /// </summary>
+        protected T ParseXmlFromString<T>(string xmlString)
+        {
+            var xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(T));
+
+            T result;
+
+            using (var reader = new StringReader(xmlString))
+            {
+                // The null-forgiving cast trusts the reply to have content; an unexpected empty
+                // result surfaces later as a null T.
+                result = (T)xmlSerializer.Deserialize(reader)!;
+            }
+
+            return result;
+        }
+    }
+}
