@@ -36,5 +36,15 @@ namespace PmsAdapters
 
             return result;
         }
+
+        public abstract void ArrivePatients(string patientId, string appointmentId);
+        public abstract void SendDemographicUpdate(string patientId, DemographicsUpdate update);
+        public abstract void SendHealthUpdate(string patientId, HealthUpdate update);
+        public abstract void SendHealthUpdateV2(string patientId, SnomedData[] update);
+        public abstract AppointmentType[] GetAppointmentTypes();
+        public abstract Clinician[] GetClinicians(string[] ids);
+        public abstract Location[] GetLocations(string[] ids);
+        public abstract PatientDemographics[] GetPatients(string[] ids);
+        public abstract AppointmentSlot[] GetAllAppointments();
     }
 }

@@ -1,6 +1,8 @@
 using PmsAdapters.Models;
 using PmsAdapters.Exceptions;
 using System.Collections.Concurrent;
+using System.Xml;
+using PmsAdapters.SystmOne;
 
 namespace PmsAdapters.EmisWeb;
 
@@ -26,5 +28,23 @@ internal partial class EmisXmlParser
         text += demographics.NextOfKin != null ? $" Next of Kin: {demographics.NextOfKin}\n" : string.Empty;
         // The built text goes in as a comment.
         return new SnomedData("37331000000100", "Arrive Demographic Update Notification:", text, "Comment", null, null);
+    }
+
+    /// <summary>
+    /// Turns health answers into one entry per answer that applies, with the codes and texts that
+    /// the SystmOne request files for the same answers. The title before " - " is the label.
+    /// </summary>
+    private SnomedData[] PrepareCtCodesForFileBack(HealthUpdate healthUpdate, bool fileBackAsComment)
+    {
+        var request = new XmlDocument();
+        request.LoadXml(new RequestXmlFormatter(null, null, null, null).UpdatePatientHealthDataRequestXml("0:NHS", healthUpdate));
+        return request.GetElementsByTagName("ClinicalCode").Cast<XmlElement>()
+            .Select(clinicalCode =>
+            {
+                var text = clinicalCode["FreeText"]!.InnerText;
+                return new SnomedData(clinicalCode["Code"]!.GetAttribute("Code"), text.Split(" - ")[0], text,
+                    fileBackAsComment ? "Comment" : null, null, null);
+            })
+            .ToArray();
     }
 }

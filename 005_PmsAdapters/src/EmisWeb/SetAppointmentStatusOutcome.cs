@@ -1,4 +1,4 @@
-using PmsAdapters.Extensions;
+using Shared.Core.Extensions;
 
 namespace PmsAdapters.EmisWeb;
 

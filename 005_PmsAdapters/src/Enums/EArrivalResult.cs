@@ -11,5 +11,6 @@ public enum EArrivalResult
     AppointmentStatusIncompatible,
     PermissionDenied,
     AppointmentNotFound,
-    Unknown
+    Unknown,
+    Failure
 }

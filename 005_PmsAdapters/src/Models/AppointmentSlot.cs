@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using IntegrationShared2.Helpers.Converters;
 
 namespace PmsAdapters.Models;
 

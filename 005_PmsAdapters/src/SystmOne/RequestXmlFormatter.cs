@@ -465,7 +465,7 @@ namespace PmsAdapters.SystmOne
         /// </summary>
         private void GenerateXmlWriter(string function, out IXmlWriter xmlWriter, out XmlNode root)
         {
-            xmlWriter = new XmlWriter("1.0", "UTF-8", null);
+            xmlWriter = new PmsAdapters.XmlWriter("1.0", "UTF-8", null);
             root = xmlWriter.CreateAndAppendElement("ClientIntegrationRequest", null, xmlWriter.Document);
 
             xmlWriter.CreateAndAppendElement("APIKey", _apiKey, root);

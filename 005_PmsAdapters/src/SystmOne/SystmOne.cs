@@ -4,9 +4,8 @@ using System.Globalization;
 using System.Linq;
 using System.Net.Sockets;
 using System.Xml.Serialization;
-using IntegrationShared2.Helpers;
-using IntegrationShared2.Models.Api_Models.V2.Outputs;
 using PmsAdapters;
+using PmsAdapters.Enums;
 using PmsAdapters.Exceptions;
 using PmsAdapters.Models;
 
@@ -255,7 +254,7 @@ public class SystmOneWorker : PmsWorker
         if (!string.IsNullOrEmpty(updatePatientResponse.Response.ErrorMessage))
         {
             throw new PmsException("SystmOne internal error.")
-                { Data = { { "Status", ResponseStatusCode.SystemOneInternalServerError } } };
+                { Data = { { "Status", EArrivalResult.PmsInternalError } } };
         }
     }
 

@@ -1,0 +1,3 @@
+namespace Shared.Core.Exceptions;
+
+public class SettingsException(string message) : Exception(message);
