@@ -424,7 +424,7 @@ namespace QuabeVel
                 OffspringIndulgence = new OffspringIndulgence
                 {
                     RequestId = request.RequestID,
-                    RequestType = EnumExtensions.GetDisplayValue(ERequestType.Request),
+                    RequestType = EnumExtensions.GetDisplayValue(ERequestType.Data),
                 },
                 Request = requestResult
             };
@@ -657,7 +657,7 @@ namespace QuabeVel
                 OffspringIndulgence = new OffspringIndulgence
                 {
                     RequestId = request.RequestID,
-                    RequestType = EnumExtensions.GetDisplayValue(ERequestType.Request),
+                    RequestType = EnumExtensions.GetDisplayValue(ERequestType.Data),
                 },
                 Request = requestResult
             };

@@ -13,9 +13,9 @@ internal partial class Program
 
         if (Environment.UserInteractive)
         {
-            // The key-wait task is started only when a console window exists, since
-            // Console.ReadKey fails without one.
-            if (GetConsoleWindow() != IntPtr.Zero)
+            // The key-wait task is started only when a console window exists (off Windows, a
+            // terminal), since Console.ReadKey fails without one.
+            if (OperatingSystem.IsWindows() ? GetConsoleWindow() != IntPtr.Zero : !Console.IsInputRedirected)
             {
                 var task = new Task(() =>
                 {

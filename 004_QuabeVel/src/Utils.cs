@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Net;
@@ -9,12 +10,18 @@ namespace QuabeVel;
 public sealed class Utils
 {
     private readonly ILogger<Utils> _log;
+    private readonly string _probeAddress;
     public string AssemblyVersion { get; private set; }
     public IPAddress HostIPAddress { get; private set; }
     public string[] HostIPAddresses { get; private set; }
-    public Utils(ILogger<Utils> log)
+    /// <summary>
+    /// The address probed to learn this host's own comes from the host's configuration
+    /// ("ProbeAddress" on the command line or in the environment), 8.8.8.8 when unset.
+    /// </summary>
+    public Utils(ILogger<Utils> log, IConfiguration configuration)
     {
         _log = log;
+        _probeAddress = configuration["ProbeAddress"] ?? "8.8.8.8";
         AssemblyVersion = GetAssembyFileVersion();
         HostIPAddress = GetHostIpAddress();
         HostIPAddresses = GetHostIpAddresses();
@@ -82,7 +89,7 @@ public sealed class Utils
     {
         using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.IP);
 
-        socket.Connect("8.8.8.8", 65530); // Just a trick to get the local IP
+        socket.Connect(_probeAddress, 65530); // Just a trick to get the local IP
         if (socket.LocalEndPoint is not IPEndPoint endPoint || endPoint.Address is null)
             return null;
 

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
+using QuabeVel.Enums;
 using QuabeVel.Errors;
 using QuabeVel.Http;
 using QuabeVel.Models;
@@ -55,6 +56,7 @@ public class CallingListenerBase
             CallLines = new CallLines { LineOne = lineOne, LineTwo = lineTwo },
             CallTime = DateTime
                 .UtcNow.ToString("o", System.Globalization.CultureInfo.InvariantCulture),
+            Source = ECallSource.Pms,
         };
 
         foreach (var device in devices)
@@ -88,7 +90,7 @@ public class CallingListenerBase
             throw new Exception("Doctor and patient values are required");
         }
 
-        var response = await _httpClient.SendRequest(new { doctor, patient });
+        var response = await _httpClient.SendPostRequest(new { doctor, patient });
 
         // A response whose Status is false is turned into an exception so callers see the failure.
         if (!response.Status)

@@ -48,7 +48,7 @@ public sealed class ErrorEmitter : IErrorEmitter
 		// off.
 		if (!string.IsNullOrEmpty(pmsID))
 		{
-			Emit(new MivabexServicesError(Guid.NewGuid(), _serviceManager.CurrentServiceID, ex.Message, ex.StackTrace ?? string.Empty, code, expiry, pmsSettingsID: pmsID));
+			Emit(new MivabexServicesError(Guid.NewGuid(), _serviceManager.CurrentServiceID, ex.Message, ex.StackTrace ?? string.Empty, code, expiry, appointmentSystemID: pmsID));
 		}
 		else
 		{

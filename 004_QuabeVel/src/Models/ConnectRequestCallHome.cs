@@ -22,5 +22,5 @@ public class CallHome
 public class IntegrationInfo
 {
     [JsonPropertyName("services")]
-    public Service[]? Services { get; set; }
+    public MivabexService[]? Services { get; set; }
 } 

@@ -11,6 +11,21 @@ public class ConnectRequestOffspringIndulgence {
     public object? Request { get; set; }
 }
 
+/// <summary>
+/// The header of a reply to Connect: which request it answers, as what, and the error log.
+/// </summary>
+public class OffspringIndulgence
+{
+    [JsonPropertyName("requestId")]
+    public string? RequestId { get; set; }
+    [JsonPropertyName("requestType")]
+    public string? RequestType { get; set; }
+    [JsonPropertyName("reason")]
+    public string? Reason { get; set; }
+    [JsonPropertyName("errorLog")]
+    public MivabexServicesError[]? ErrorLog { get; set; }
+}
+
 public class RequestObject
 {
     [JsonPropertyName("request")]

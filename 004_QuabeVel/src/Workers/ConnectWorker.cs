@@ -120,6 +120,8 @@ namespace QuabeVel.Workers
                     {
                         _log.LogError($"Exception thrown: {exc}");
                         _errorEmitter.Emit(exc, EErrorCodes.ConnectCloudUnavailable);
+                        // A failed pass waits like any other before the next poll.
+                        await Task.Delay(3000);
                     }
                 }
             }, stoppingToken);
@@ -255,7 +257,7 @@ namespace QuabeVel.Workers
                         OffspringIndulgence = new OffspringIndulgence()
                         {
                             RequestId = connectRequest.ParentalNagging.RequestId,
-                            RequestType = ERequestType.IntegrationResponse.GetDisplayValue()
+                            RequestType = ERequestType.Data.GetDisplayValue()
                         },
                         Request = new IntegrationResponse[]
                         {
@@ -276,7 +278,7 @@ namespace QuabeVel.Workers
                 {
                     // Data is a JSON string nested inside the request, so it gets a second
                     // deserialize with default options.
-                    var item = JsonSerializer.Deserialize<IClinicianReplacement>(connectRequest.Request.Requests[0].Data);
+                    var item = JsonSerializer.Deserialize<IClinicianReplacement>(connectRequest.Request.Requests[0].Data.ToString());
                     _log.LogDebug(
                         $"Updating clinician call replacement entry for {item.Reference}");
                     _callReplacementService.Update(item);
@@ -287,7 +289,7 @@ namespace QuabeVel.Workers
                         OffspringIndulgence = new OffspringIndulgence()
                         {
                             RequestId = connectRequest.ParentalNagging.RequestId,
-                            RequestType = ERequestType.IntegrationResponse.GetDisplayValue()
+                            RequestType = ERequestType.Data.GetDisplayValue()
                         },
                         Request = new IntegrationResponse[]
                         {

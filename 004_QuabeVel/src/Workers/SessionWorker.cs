@@ -12,7 +12,7 @@ using QuabeVel.Contracts;
 using QuabeVel.Enums;
 using QuabeVel.Http;
 using QuabeVel.Models;
-using QuabeVel.Sockets;
+using PmsAdapters;
 using PmsAdapters.Contracts;
 using Shared.Core.Contracts;
 

@@ -7,11 +7,8 @@ using PmsAdapters.SystmOne;
 using QuabeVel.Contracts;
 using QuabeVel.Errors;
 using QuabeVel.Models;
-using QuabeVel.Utils;
 using Shared.Core.Contracts;
 using Shared.Core.Models;
-using QuabeVel.Controllers;
-using QuabeVel.Services;
 
 namespace QuabeVel.Workers;
 

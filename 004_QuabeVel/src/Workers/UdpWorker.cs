@@ -64,7 +64,7 @@ public class UdpWorker(
     {
         try
         {
-            _udpClient = new UdpClient();
+            _udpClient = new UdpClient { EnableBroadcast = true };
             IPEndPoint ep = new(IPAddress.Any, _settings.Port);
             _log.LogDebug($"Listening for UDP broadcast on {ep}");
             _udpClient.Client.Bind(ep);
