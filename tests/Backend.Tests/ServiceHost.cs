@@ -29,10 +29,10 @@ public sealed class ServiceHost : IDisposable
         }
     }
 
-    public ServiceHost(QuabeVelSettings? settings, int port, string? folder = null, Dictionary<string, string>? environment = null)
+    public ServiceHost(QuabeVelSettings? settings, int? port = null, string? folder = null, Dictionary<string, string>? environment = null)
     {
         Folder = folder ?? Peers.TempFolder();
-        Port = port;
+        Port = port ?? settings!.Port;
         if (settings != null)
         {
             File.WriteAllText(Path.Combine(Folder, SettingsFileName), JsonSerializer.Serialize(settings));
