@@ -14,14 +14,15 @@ namespace Backend.Tests.Pms;
 /// </summary>
 public sealed class SystmOnePeer : IDisposable
 {
-    private readonly TcpListener _listener = new(IPAddress.Loopback, 0);
+    private readonly TcpListener _listener;
 
     public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
 
     public List<XmlDocument> Requests { get; } = new();
 
-    public SystmOnePeer(Func<string, XmlDocument, string> answer)
+    public SystmOnePeer(Func<string, XmlDocument, string> answer, int port = 0)
     {
+        _listener = new(IPAddress.Loopback, port);
         _listener.Start();
         _ = Task.Run(async () =>
         {
@@ -62,7 +63,7 @@ public class SystmOneTests
     private static string Appointment(string id, string status, string flag = "", string site = "Riverside") =>
         $"<Appointment><AppointmentUID>{id}</AppointmentUID><Status>{status}</Status><Flag>{flag}</Flag><Clinic><UserName>khan</UserName><SiteName>{site}</SiteName><Slot><SlotType>Routine</SlotType><DateTimeStart>2024-03-07T09:50:00</DateTimeStart><Duration>15</Duration></Slot></Clinic></Appointment>";
 
-    private static string Answer(string function, XmlDocument request) => function switch
+    public static string Answer(string function, XmlDocument request) => function switch
     {
         "GetOrganisationMetaData" => Reply(function, Organisation),
         "GetDiary" => Reply(function,
