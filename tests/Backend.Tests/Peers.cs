@@ -97,7 +97,7 @@ public sealed class HttpPeer : IDisposable
             }
             var (status, reply) = Reply(url, body);
             context.Response.StatusCode = status;
-            var bytes = Encoding.UTF8.GetBytes(reply);
+            var bytes = Encoding.Latin1.GetBytes(reply);
             await context.Response.OutputStream.WriteAsync(bytes);
             context.Response.Close();
         }
