@@ -1,5 +1,6 @@
 using JalteZa.Contracts;
 using Shared.Core.Contracts;
+using IServiceController = JalteZa.Contracts.IServiceController;
 using Shared.Core.Models;
 using System;
 using System.ServiceProcess;

@@ -1,6 +1,6 @@
 using JalteZa.Contracts;
 using PmsAdapters.SystmOne;
-using Shared.Core;
+using PmsAdapters;
 using System;
 using System.Net.Sockets;
 using System.Text;
@@ -40,7 +40,7 @@ public sealed class SystmOneActivatorService : IActivatorService
 
     private string PrepareRequest(string apiKey)
     {
-        Shared.Core.XmlWriter writer = new Shared.Core.XmlWriter("1.0", "UTF-8", null);
+        PmsAdapters.XmlWriter writer = new PmsAdapters.XmlWriter("1.0", "UTF-8", null);
         XmlElement parentElement = writer.CreateAndAppendElement("ClientIntegrationRequest", null, writer.Document);
         writer.CreateAndAppendElement("APIKey", apiKey, parentElement);
         // DeviceID is sent empty because this request is what obtains it.

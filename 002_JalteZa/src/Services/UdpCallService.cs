@@ -18,7 +18,7 @@ namespace JalteZa.Services
         public void FormatMessage(string lineOne, string lineTwo, string machineIdentifier)
         {
             // UTF-16 is only the declared encoding; the text is sent as ASCII below.
-            var xmlmessage = new Shared.Core.XmlWriter("1.0", "UTF-16", null);
+            var xmlmessage = new PmsAdapters.XmlWriter("1.0", "UTF-16", null);
             XmlElement EMISMsg = xmlmessage.CreateAndAppendElement("EMISMsg", string.Empty, xmlmessage.Document);
             // These envelope attributes are fixed values; only the two lines and the machine
             // identifier vary.

@@ -13,7 +13,7 @@ namespace JalteZa.MVVM.ViewModel
     /// View model for checking credentials against one of two practice systems, "EmisWeb" or
     /// "SystmOne"; the provider string picks which fields are shown, required and sent.
     /// </summary>
-    public class Activators : ViewModel
+    public class Activators : Core.ViewModel
     {
         private string _pmsProvider;
         private string _ip;

@@ -1,9 +1,9 @@
 using JalteZa.Contracts;
 using JalteZa.Core;
-using JalteZa.Dialogs;
 using JalteZa.Enums;
 using JalteZa.Services;
 using Shared.Core.Contracts;
+using IServiceController = JalteZa.Contracts.IServiceController;
 using Shared.Core.Models;
 using System.Windows;
 using System.Windows.Input;
@@ -14,7 +14,7 @@ namespace JalteZa.MVVM.ViewModel
     /// View model for the status page: configuration summary, service status and
     /// start/stop/restart/kill commands.
     /// </summary>
-    public class AppController : ViewModel
+    public class AppController : Core.ViewModel
     {
         private readonly IServiceController _serviceController;
         private readonly ICancellationTokenService _cancellationTokenService;

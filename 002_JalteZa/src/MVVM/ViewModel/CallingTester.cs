@@ -11,7 +11,7 @@ namespace JalteZa.MVVM.ViewModel
     /// View model for sending a two-line test call, either through the integration service by UDP
     /// or COM port, or straight to a device by TCP.
     /// </summary>
-    public class CallingTester : ViewModel
+    public class CallingTester : Core.ViewModel
     {
         private string _callType = string.Empty;
         private string _messagingType = string.Empty;
@@ -208,7 +208,7 @@ namespace JalteZa.MVVM.ViewModel
                 }
                 else if (MessagingType == "Tcp")
                 {
-                    tcpCallService.FormatMessage(LineOne, LineTwo);
+                    tcpCallService.FormatMessage(LineOne, LineTwo, true);
                     tcpCallService.SendMessage(IP, Port, cancellationTokenService.Token);
                     alertService.SendMessage($"Call has been sent directly to the device (TCP) at {IP}:{Port}. Please check the display.", MessageType.Info, 5000);
                 }

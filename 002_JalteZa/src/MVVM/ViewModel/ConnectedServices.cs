@@ -1,6 +1,7 @@
 using JalteZa.Contracts;
 using JalteZa.Core;
 using Shared.Core.Contracts;
+using IServiceController = JalteZa.Contracts.IServiceController;
 using Shared.Core.Models;
 using System.Windows.Input;
 using JalteZa.Enums;
@@ -11,7 +12,7 @@ namespace JalteZa.MVVM.ViewModel
     /// View model listing the instances connected to the service, loaded once at construction and
     /// again on request.
     /// </summary>
-    public class ConnectedServices : ViewModel
+    public class ConnectedServices : Core.ViewModel
     {
         private readonly IServiceController _serviceController;
         private readonly IAlertService _alertService;
