@@ -16,5 +16,13 @@ namespace JalteZa.MVVM.View
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// A picked messaging type sets the fields that go with it.
+        /// </summary>
+        private void messagingtypepicker_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((ViewModel.CallingTester)DataContext).SelectMessagingTypeCommand.Execute(null);
+        }
     }
 }
