@@ -29,7 +29,7 @@ public sealed class ServiceHost : IDisposable
         }
     }
 
-    public ServiceHost(QuabeVelSettings? settings, int? port = null, string? folder = null, Dictionary<string, string>? environment = null)
+    public ServiceHost(QuabeVelSettings? settings, int? port = null, string? folder = null)
     {
         Folder = folder ?? Peers.TempFolder();
         Port = port ?? settings!.Port;
@@ -47,10 +47,6 @@ public sealed class ServiceHost : IDisposable
             UseShellExecute = false
         };
         start.Environment["PATH"] = Path.Combine(Folder, "bin") + ":" + Environment.GetEnvironmentVariable("PATH");
-        foreach (var (name, value) in environment ?? new())
-        {
-            start.Environment[name] = value;
-        }
         _process = Process.Start(start)!;
         _process.OutputDataReceived += (_, line) => { lock (_output) _output.AppendLine(line.Data); };
         _process.ErrorDataReceived += (_, line) => { lock (_output) _output.AppendLine(line.Data); };

@@ -84,7 +84,7 @@ public class ServiceJobTests
     [Fact]
     public async Task CommandServerAnswersAndActsThroughTheServiceTools()
     {
-        using var cloud = new CloudPeer { };
+        using var cloud = new CloudPeer();
         var folder = FolderWithTools();
         using (var archive = ZipFile.Open(Path.Combine(folder, "LanvaRia.zip"), ZipArchiveMode.Create))
         {
