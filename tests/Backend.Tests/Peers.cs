@@ -30,9 +30,24 @@ public static class Peers
     /// </summary>
     public static async Task<string> ReceiveOneAsync(TcpListener listener)
     {
-        using var client = await listener.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(20));
+        using var client = await listener.AcceptTcpClientAsync();
         using var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
         return await reader.ReadToEndAsync();
+    }
+
+    /// <summary>
+    /// Polls until the probe finds something, failing with the text the test gives after the time.
+    /// </summary>
+    public static async Task<T> Eventually<T>(Func<T?> probe, Func<string> failure, int seconds = 20)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (true)
+        {
+            var found = probe();
+            if (found is not null) return found;
+            if (DateTime.UtcNow > until) throw new TimeoutException(failure());
+            await Task.Delay(100);
+        }
     }
 }
 
@@ -58,22 +73,11 @@ public sealed class HttpPeer : IDisposable
         _ = Task.Run(Serve);
     }
 
-    public async Task<(string Method, string Url, string? Authorization, string Body)> WaitFor(Func<(string Method, string Url, string? Authorization, string Body), bool> match, int seconds = 20)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (DateTime.UtcNow < until)
+    public async Task<(string Method, string Url, string? Authorization, string Body)> WaitFor(Func<(string Method, string Url, string? Authorization, string Body), bool> match) =>
+        (await Peers.Eventually(() =>
         {
-            lock (Received)
-            {
-                foreach (var request in Received.Where(match))
-                {
-                    return request;
-                }
-            }
-            await Task.Delay(100);
-        }
-        throw new TimeoutException("No such request arrived.");
-    }
+            lock (Received) return Received.Where(match).Take(1).ToArray() is { Length: 1 } found ? found : null;
+        }, () => "No such request arrived."))[0];
 
     private async Task Serve()
     {

@@ -84,15 +84,8 @@ public sealed class ServiceHost : IDisposable
     public string Send<T>(string messageType, T data) =>
         Send(JsonSerializer.Serialize(new SocketCommand<T> { MessageType = messageType, Data = data, Sender = new() { IP = "127.0.0.1", Port = 1 } }));
 
-    public async Task WaitForOutput(string text, int seconds = 20)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (!Output.Contains(text))
-        {
-            if (DateTime.UtcNow > until) throw new TimeoutException($"The service never logged \"{text}\". Output:\n{Output}");
-            await Task.Delay(100);
-        }
-    }
+    public Task WaitForOutput(string text) =>
+        Peers.Eventually(() => Output.Contains(text) ? text : null, () => $"The service never logged \"{text}\". Output:\n{Output}");
 
     private void WaitForPort()
     {

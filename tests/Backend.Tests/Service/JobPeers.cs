@@ -76,9 +76,7 @@ public sealed class TcpPeer : IDisposable
             {
                 try
                 {
-                    using var client = await _listener.AcceptTcpClientAsync();
-                    using var reader = new StreamReader(client.GetStream(), Encoding.ASCII);
-                    Messages.Enqueue((await reader.ReadToEndAsync()).Trim());
+                    Messages.Enqueue((await Peers.ReceiveOneAsync(_listener)).Trim());
                 }
                 catch (Exception)
                 {
@@ -88,17 +86,8 @@ public sealed class TcpPeer : IDisposable
         });
     }
 
-    public async Task<string> WaitFor(Func<string, bool> match, int seconds = 20)
-    {
-        var until = DateTime.UtcNow.AddSeconds(seconds);
-        while (DateTime.UtcNow < until)
-        {
-            var found = Messages.FirstOrDefault(match);
-            if (found != null) return found;
-            await Task.Delay(100);
-        }
-        throw new TimeoutException("No such message arrived. Got: " + string.Join(" | ", Messages));
-    }
+    public Task<string> WaitFor(Func<string, bool> match) =>
+        Peers.Eventually(() => Messages.FirstOrDefault(match), () => "No such message arrived. Got: " + string.Join(" | ", Messages));
 
     public void Dispose() => _listener.Stop();
 }
@@ -129,16 +118,8 @@ public static class Registration
     public static MivabexService[] ConnectedServices(ServiceHost service) =>
         JsonSerializer.Deserialize<SocketCommand<MivabexService[]>>(service.Send("GetConnectedServices", false))!.Data;
 
-    public static async Task<MivabexService[]> WaitForServices(ServiceHost service, int count)
-    {
-        for (var tries = 0; tries < 100; tries++)
-        {
-            var services = ConnectedServices(service);
-            if (services.Length >= count) return services;
-            await Task.Delay(100);
-        }
-        throw new TimeoutException("The peer was never registered.");
-    }
+    public static Task<MivabexService[]> WaitForServices(ServiceHost service, int count) =>
+        Peers.Eventually(() => ConnectedServices(service) is { } services && services.Length >= count ? services : null, () => "The peer was never registered.");
 
     public static string PmsResponse(string requestId) => JsonSerializer.Serialize(new SocketCommand<ConnectRequestOffspringIndulgence[]>
     {

@@ -89,7 +89,7 @@ public class SharedCoreTests
         var received = Peers.ReceiveOneAsync(listener);
         new Shared.Core.TcpClient().Send("127.0.0.1", port, "{\"MessageType\":\"PingRequest\"}");
 
-        Assert.Equal("{\"MessageType\":\"PingRequest\"}" + Environment.NewLine, await received);
+        Assert.Equal("{\"MessageType\":\"PingRequest\"}" + Environment.NewLine, await received.WaitAsync(TimeSpan.FromSeconds(20)));
         listener.Stop();
     }
 
