@@ -4,15 +4,16 @@ using Shared.Core.Contracts;
 namespace Shared.Core;
 
 /// <summary>
-/// Acts on this machine's Windows services by name through Windows' own tools.
+/// Acts on this machine's Windows services by name through Windows' own tools. net.exe returns only
+/// once the service has started or stopped, so a restart's start never meets a service still stopping.
 /// </summary>
 public class ServiceController : IServiceController
 {
     private const int ToolTimeoutMilliseconds = 30000;
 
-    public virtual void StartService(string serviceName) => Execute($"start {serviceName}", "sc.exe", ToolTimeoutMilliseconds);
+    public virtual void StartService(string serviceName) => Execute($"start {serviceName}", "net.exe", ToolTimeoutMilliseconds);
 
-    public void StopService(string serviceName) => Execute($"stop {serviceName}", "sc.exe", ToolTimeoutMilliseconds);
+    public void StopService(string serviceName) => Execute($"stop {serviceName}", "net.exe", ToolTimeoutMilliseconds);
 
     public virtual void RestartService(string serviceName)
     {

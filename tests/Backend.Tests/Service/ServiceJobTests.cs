@@ -29,7 +29,7 @@ public class ServiceJobTests
     private static string FolderWithTools()
     {
         var folder = Peers.TempFolder();
-        foreach (var tool in new[] { "sc.exe", "taskkill.exe", "shutdown.exe" })
+        foreach (var tool in new[] { "net.exe", "sc.exe", "taskkill.exe", "shutdown.exe" })
         {
             Tool(folder, "bin", tool);
         }
@@ -92,12 +92,15 @@ public class ServiceJobTests
         }
         var zip = File.ReadAllBytes(Path.Combine(folder, "LanvaRia.zip"));
         cloud.Http.Reply = (_, _) => (200, System.Text.Encoding.Latin1.GetString(zip));
+        Directory.CreateDirectory(Path.Combine(folder, "services"));
+        File.WriteAllText(Path.Combine(folder, "services", "TeamViewer"), "Stopped");
+        File.WriteAllText(Path.Combine(folder, "services", "QuabeVel"), "Running");
         var settings = ServiceHost.Settings(Peers.FreeTcpPort(), cloud.Url);
         using var service = new ServiceHost(settings, folder: folder);
 
         var current = JsonSerializer.Deserialize<SocketCommand<QuabeVelSettings>>(service.Send("GetQuabeVelSettings", false))!;
         Assert.Equal(settings.ServiceID, current.Data.ServiceID);
-        Assert.Contains("\"QuabeVel\":0", service.Send("GetServicesStatuses", false));
+        Assert.Contains("\"QuabeVel\":4,\"TeamViewer\":1", service.Send("GetServicesStatuses", false));
 
         service.Send("RestartService", "TeamViewer");
         service.Send("RestartService", "QuabeVel");
@@ -108,7 +111,7 @@ public class ServiceJobTests
 
         var log = await ToolsLog(folder, "MivabexServiceUpdater.exe restart\nMivabexServiceUpdater.exe restart");
         Assert.Equal(
-            ["sc.exe stop TeamViewer", "sc.exe start TeamViewer", "MivabexServiceUpdater.exe restart", "shutdown.exe /r /f /t 00", "MivabexServiceUpdater.exe rollback", "MivabexServiceUpdater.exe restart"],
+            ["net.exe stop TeamViewer", "net.exe start TeamViewer", "MivabexServiceUpdater.exe restart", "shutdown.exe /r /f /t 00", "MivabexServiceUpdater.exe rollback", "MivabexServiceUpdater.exe restart"],
             log.Trim().Split('\n'));
         Assert.Contains("changed-client", File.ReadAllText(Path.Combine(folder, ServiceHost.SettingsFileName)));
 
@@ -161,7 +164,7 @@ public class ServiceJobTests
 
         var healthCheck = await cloud.Posted("integration-check-in", "\"requestType\":\"healthCheck\"");
         Assert.Contains($"\"mivabexServicesInformation\":[{{\"ID\":\"{settings.ServiceID}\"", healthCheck);
-        Assert.Contains("sc.exe stop TeamViewer\nsc.exe start TeamViewer", await ToolsLog(folder, "start TeamViewer"));
+        Assert.Contains("net.exe stop TeamViewer\nnet.exe start TeamViewer", await ToolsLog(folder, "start TeamViewer"));
         var forwarded = JsonSerializer.Deserialize<SocketCommand<string>>(await peer.WaitFor(message => message.Contains("RestartService")))!;
         Assert.Equal("QuabeVel", forwarded.Data);
     }
