@@ -8,16 +8,16 @@ namespace HttpClient
     public static class AuthTokenHandler
     {
         /// <summary>
-        /// Header and payload are Base64-encoded with "=" padding removed, and the HMAC is computed
+        /// Header and payload are Base64url-encoded with "=" padding removed, and the HMAC is computed
         /// over that "header.payload" text using the UTF-8 bytes of secureToken as key.
         /// </summary>
         public static string GenerateJwtToken(string secureToken, string payload)
         {
             //Using Json Web Token(JWT), the Header {"alg": "HS256", "typ":"JWT"}
             string header = "{\"alg\": \"HS256\", \"typ\":\"JWT\"}";
-            //Perform Base64 encoding for Header and Payload
-            string encodedToken = Convert.ToBase64String(Encoding.UTF8.GetBytes(header)).Replace("=", "")
-                 + "." + Convert.ToBase64String(Encoding.UTF8.GetBytes(payload)).Replace("=", "");
+            //Perform Base64url encoding for Header and Payload before signing them
+            string encodedToken = (Convert.ToBase64String(Encoding.UTF8.GetBytes(header)).Replace("=", "")
+                 + "." + Convert.ToBase64String(Encoding.UTF8.GetBytes(payload)).Replace("=", "")).Replace('/', '_').Replace('+', '-');
 
             //Encode the Token in bytes
             byte[] theBytes = Encoding.UTF8.GetBytes(encodedToken);
@@ -29,7 +29,7 @@ namespace HttpClient
             //Perform Base64 encoding for Signature  
             //generate Secure JWT Token for Identity
             string secureJwt = encodedToken + "." + signature.Replace("=", "");
-            //escape +,/ characters 
+            //escape the signature's +,/ characters
             return secureJwt.Replace('/', '_').Replace('+', '-');
         }
 

@@ -386,7 +386,7 @@ namespace QuabeVel
                         pmsUpdateResult.Status = false;
                         pmsUpdateResult.Details = "Failed to file back patient health data.";
                         _logger.LogError($"{pmsUpdateResult.Details} Exception={e.Message}");
-                        _errorEmitter.Emit(new Exception(pmsUpdateResult.Details), EErrorCodes.PmsPatientFilebackRequestFailed, $"RequestID={request.RequestID} RequestType=ctquestions PatientID={request.IntegrationPatientId}");
+                        _errorEmitter.Emit(new Exception(pmsUpdateResult.Details), EErrorCodes.PmsPatientFilebackRequestFailed, $"RequestID={request.RequestID} RequestType=snomedupdate PatientID={request.IntegrationPatientId}");
                     }
 
                     requestResult = new
@@ -461,7 +461,7 @@ namespace QuabeVel
     
                     _logger.LogError(errorMessage);
     
-                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsDataRequestFailed, $"RequestID={request.RequestID} RequestType=appointmenttypes");
+                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsDataRequestFailed, $"RequestID={request.RequestID} RequestType=locations");
 
                     // Returns null, matching a failed fetch in HandleRequest, so callers treat a
                     // blocked read the same way as a failed one.
@@ -473,7 +473,7 @@ namespace QuabeVel
     
                     _logger.LogError(errorMessage);
     
-                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsDataRequestFailed, $"RequestID={request.RequestID} RequestType=appointmenttypes");
+                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsDataRequestFailed, $"RequestID={request.RequestID} RequestType=patients");
 
                     return null;
     
@@ -483,7 +483,7 @@ namespace QuabeVel
     
                     _logger.LogError(errorMessage);
     
-                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsDataRequestFailed, $"RequestID={request.RequestID} RequestType=appointmenttypes");
+                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsDataRequestFailed, $"RequestID={request.RequestID} RequestType=doctors");
 
                     return null;
     
@@ -493,7 +493,7 @@ namespace QuabeVel
     
                     _logger.LogError(errorMessage);
     
-                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsDataRequestFailed, $"RequestID={request.RequestID} RequestType=appointmenttypes");
+                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsDataRequestFailed, $"RequestID={request.RequestID} RequestType=appointments");
 
                     return null;
     
@@ -611,7 +611,7 @@ namespace QuabeVel
 
                     _logger.LogError(errorMessage);
 
-                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsPatientFilebackRequestFailed, $"RequestID={request.RequestID} RequestType=ctquestions PatientID={request.IntegrationPatientId}");
+                    _errorEmitter.Emit(new Exception(errorMessage), EErrorCodes.PmsPatientFilebackRequestFailed, $"RequestID={request.RequestID} RequestType=snomedupdate PatientID={request.IntegrationPatientId}");
 
                     //Define response object to be processed before converting to JSON
                     pmsUpdateResult = new IntegrationResponse

@@ -66,7 +66,8 @@ public abstract class ConnectHttpClient : Client
 		// Trailing "=" padding is stripped as JWT base64url requires.
 		var bsHeader = Convert.ToBase64String(Encoding.UTF8.GetBytes(header)).Replace("=", "");
 		var bsPayload = Convert.ToBase64String(Encoding.UTF8.GetBytes(payload)).Replace("=", "");
-		var bsHashable = $"{bsHeader}.{bsPayload}";
+		// Header and payload are signed as base64url, the form they take in the token.
+		var bsHashable = $"{bsHeader}.{bsPayload}".Replace('/', '_').Replace('+', '-');
 
 		// Encrypt the hashable string with the token
 		var payloadBytes = Encoding.UTF8.GetBytes(bsHashable);
@@ -75,7 +76,7 @@ public abstract class ConnectHttpClient : Client
 		var bsHashed = Convert.ToBase64String(hmac.ComputeHash(payloadBytes));
 
 		var jwtToken = $"{bsHashable}.{bsHashed.Replace("=", "")}";
-		// Turns standard base64 into base64url over header, payload and signature together.
+		// Turns the signature's standard base64 into base64url.
 		jwtToken = jwtToken.Replace('/', '_').Replace('+', '-');
 		return jwtToken;
 	}

@@ -56,14 +56,18 @@ public class ClientTests
     [Fact]
     public void TokenVerifiesWithHmacSha256AndExpiresAfterItsLimit()
     {
-        var token = AuthTokenHandler.GenerateJwtToken("secret", "{\"clientID\":\"c\"}");
-        var parts = token.Split('.');
-        var signature = Convert.ToBase64String(new HMACSHA256(Encoding.UTF8.GetBytes("secret"))
-                .ComputeHash(Encoding.UTF8.GetBytes(parts[0] + "." + parts[1])))
-            .Replace("=", "").Replace('/', '_').Replace('+', '-');
+        // The second payload's standard base64 holds "/", which base64url writes as "_".
+        foreach (var payload in new[] { "{\"clientID\":\"c\"}", "{\"clientID\":\"c??\"}" })
+        {
+            var parts = AuthTokenHandler.GenerateJwtToken("secret", payload).Split('.');
+            var signature = Convert.ToBase64String(new HMACSHA256(Encoding.UTF8.GetBytes("secret"))
+                    .ComputeHash(Encoding.UTF8.GetBytes(parts[0] + "." + parts[1])))
+                .Replace("=", "").Replace('/', '_').Replace('+', '-');
 
-        Assert.Equal(3, parts.Length);
-        Assert.Equal(signature, parts[2]);
+            Assert.Equal(3, parts.Length);
+            Assert.Equal(signature, parts[2]);
+            Assert.Equal(payload, Encoding.UTF8.GetString(Convert.FromBase64String(parts[1].Replace('_', '/').Replace('-', '+').PadRight((parts[1].Length + 3) / 4 * 4, '='))));
+        }
 
         AuthTokenHandler.CalculateExpiry(out var iat, out var exp, 60);
         Assert.Equal(60, exp - iat);
