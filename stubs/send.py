@@ -14,7 +14,7 @@ import json, socket, sys
 
 def tcp(port, message):
     with socket.create_connection(("127.0.0.1", int(port))) as connection:
-        connection.sendall(message.encode("ascii") + b"\n")
+        connection.sendall(message.encode() + b"\n")
         connection.shutdown(socket.SHUT_WR)
         return connection.makefile().read().strip()
 

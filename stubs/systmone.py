@@ -109,7 +109,7 @@ class SystmOne(socketserver.StreamRequestHandler):
         reply = ('<?xml version="1.0" encoding="UTF-8"?><ClientIntegrationResponse>' + element("DeviceID", practice["deviceId"])
                  + element("RequestUID", request.findtext("RequestUID")) + element("Function", function) + element("FunctionVersion", "1.0")
                  + element("ResponseUID", uuid.uuid4()) + body + "</ClientIntegrationResponse>")
-        self.wfile.write(reply.encode("ascii", "xmlcharrefreplace"))
+        self.wfile.write(reply.encode())
 
 
 if __name__ == "__main__":

@@ -3,7 +3,7 @@ using System.Text;
 namespace Shared.Core;
 
 /// <summary>
-/// Sends one message per connection, as ASCII ending in a newline, the framing the services read.
+/// Sends one message per connection, as UTF-8 ending in a newline, the framing the services read.
 /// </summary>
 public class TcpClient
 {
@@ -11,7 +11,7 @@ public class TcpClient
     {
         using var client = new System.Net.Sockets.TcpClient(ip, port);
         using var stream = client.GetStream();
-        var bytes = Encoding.ASCII.GetBytes(message + Environment.NewLine);
+        var bytes = Encoding.UTF8.GetBytes(message + Environment.NewLine);
         stream.Write(bytes, 0, bytes.Length);
     }
 }

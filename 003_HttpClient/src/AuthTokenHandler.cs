@@ -22,7 +22,7 @@ namespace HttpClient
             //Encode the Token in bytes
             byte[] theBytes = Encoding.UTF8.GetBytes(encodedToken);
             //Generate the Signature via Hmac SHA256 Computation
-            HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(secureToken));
+            using HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(secureToken));
             //Compute the Base64Encoded SHA256 token
             var signature = Convert.ToBase64String(hmac.ComputeHash(theBytes));
 

@@ -114,7 +114,7 @@ namespace HttpClient
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken);
                 }
 
-                HttpResponseMessage response = await request(client);
+                using HttpResponseMessage response = await request(client);
 
                 if (!response.IsSuccessStatusCode)
                 {
@@ -140,7 +140,7 @@ namespace HttpClient
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", authToken);
                 }
 
-                HttpResponseMessage response = await request(client);
+                using HttpResponseMessage response = await request(client);
 
                 if (!response.IsSuccessStatusCode)
                 {

@@ -103,7 +103,7 @@ namespace QuabeVel
         {
             try
             {
-                var sc = new System.ServiceProcess.ServiceController(serviceName);
+                using var sc = new System.ServiceProcess.ServiceController(serviceName);
                 // A service that is not installed makes Status throw, which yields the default
                 // value rather than an error.
                 return sc?.Status ?? default(ServiceControllerStatus);

@@ -39,7 +39,8 @@ namespace QuabeVel
 
         protected override void OnStop()
         {
-            Stop();
+            // Waits for the host to stop, so the service manager is told only once it has.
+            Stop().GetAwaiter().GetResult();
         }
 
         public void Start(string[] args)

@@ -97,7 +97,7 @@ public sealed class Utils
     }
     public string GetServiceUptime()
     {
-        var pc = new PerformanceCounter("System", "System Up Time");
+        using var pc = new PerformanceCounter("System", "System Up Time");
         pc.NextValue();
         return TimeSpan.FromSeconds(pc.NextValue()).ToString();
     }

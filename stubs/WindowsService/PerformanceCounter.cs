@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace System.Diagnostics;
 
-public sealed class PerformanceCounter
+public sealed class PerformanceCounter : IDisposable
 {
     private readonly string _categoryName;
     private readonly string _counterName;
@@ -22,5 +22,9 @@ public sealed class PerformanceCounter
             throw new InvalidOperationException($"Counter {_categoryName}/{_counterName} is not served here.");
         }
         return float.Parse(File.ReadAllText("/proc/uptime").Split(' ')[0], CultureInfo.InvariantCulture);
+    }
+
+    public void Dispose()
+    {
     }
 }

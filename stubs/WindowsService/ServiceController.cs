@@ -4,7 +4,7 @@
 // (Running, Stopped), which stubs/bin's net.exe, taskkill.exe and sc.exe keep.
 namespace System.ServiceProcess;
 
-public class ServiceController
+public class ServiceController : IDisposable
 {
     private readonly string _serviceName;
 
@@ -24,5 +24,9 @@ public class ServiceController
             }
             return Enum.Parse<ServiceControllerStatus>(File.ReadAllText(file).Trim());
         }
+    }
+
+    public void Dispose()
+    {
     }
 }

@@ -21,12 +21,12 @@ namespace JalteZa.Services
             {
                 string settingsJson = JsonSerializer.Serialize(settings);
                 this.FileWorker.WriteToFile("C:\\ProgramData\\Mivabex\\QuabeVel\\Settings.json", settingsJson);
-                // Runs only if the write did not throw; any failure in either step is swallowed
-                // with no result to the caller.
+                // Runs only if the write did not throw; a failure in either step goes to the caller.
                 this._serviceController.RestartService("QuabeVel");
             }
             catch (Exception ex)
             {
+                throw;
             }
         }
     }

@@ -54,7 +54,7 @@ namespace JalteZa.Services
         {
             try
             {
-                System.ServiceProcess.ServiceController? service = new System.ServiceProcess.ServiceController(serviceName);
+                using System.ServiceProcess.ServiceController? service = new System.ServiceProcess.ServiceController(serviceName);
                 return service != null ? service.Status : default;
             }
             catch (Exception ex)

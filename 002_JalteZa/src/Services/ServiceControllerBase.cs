@@ -29,6 +29,8 @@ namespace JalteZa.Services
 
         public void PollForStatusUpdates()
         {
+            // A loop stopped by setting Poll false is started again here, so polling is turned on.
+            Poll = true;
             // The async lambda makes this a Task that completes at the first await, so the loop's
             // own end is never observed through it.
             Task pollingTask = new Task(async () =>

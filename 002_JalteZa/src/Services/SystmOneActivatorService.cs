@@ -74,7 +74,10 @@ public sealed class SystmOneActivatorService : IActivatorService
             response = ListenForResponse();
         }
         if (string.IsNullOrEmpty(response))
+        {
+            this._socket?.Close();
             return;
+        }
 
         responseXml += response;
         // A reply may arrive across several receives, so reads go on until the text parses as XML,
@@ -85,7 +88,6 @@ public sealed class SystmOneActivatorService : IActivatorService
             responseXml += ListenForResponse();
             --bufferReads;
         }
-        // Close is reached only on this path; the early returns above leave the socket open.
         Close();
     }
 
@@ -99,6 +101,7 @@ public sealed class SystmOneActivatorService : IActivatorService
         }
         catch (Exception ex)
         {
+            this._socket?.Dispose();
             return false;
         }
     }

@@ -84,7 +84,7 @@ namespace JalteZa.Services
         {
             // A newline is appended to every message, so the receiver can treat it as a line
             // terminator.
-            byte[] messageBytes = Encoding.ASCII.GetBytes(data + Environment.NewLine);
+            byte[] messageBytes = Encoding.UTF8.GetBytes(data + Environment.NewLine);
 
             stream.Write(messageBytes, 0, messageBytes.Length);
         }
@@ -93,6 +93,8 @@ namespace JalteZa.Services
         {
             bool transmissionComplete = false;
             string responseData = string.Empty;
+            // Keeps the bytes of a character split between two reads until the rest arrives.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
             // Each Read blocks at most 5000 ms; the timeout exception ends the loop with whatever
             // was read so far.
             stream.Socket.ReceiveTimeout = _receivingTimoutInterval;
@@ -104,9 +106,10 @@ namespace JalteZa.Services
                 byte[] bytes = new byte[_receivingBufferSize];
                 try
                 {
-                    stream.Read(bytes, 0, _receivingBufferSize);
+                    int read = stream.Read(bytes, 0, _receivingBufferSize);
+                    char[] chars = new char[Encoding.UTF8.GetMaxCharCount(_receivingBufferSize)];
                     // Stripping NULs also removes any real NUL bytes in the reply.
-                    string data = Encoding.ASCII.GetString(bytes).Replace("\0", "");
+                    string data = new string(chars, 0, decoder.GetChars(bytes, 0, read, chars, 0)).Replace("\0", "");
 
                     // A read that yields no text, as when the peer closes the connection, ends the
                     // loop.

@@ -58,8 +58,7 @@ namespace JalteZa.Services
             {
                 using var udpclient = new UdpClient();
 
-                // Send errors are swallowed, so the method still returns true after a failed send;
-                // only a UdpClient construction failure returns false.
+                // A failed send, like a UdpClient construction failure, returns false.
                 try
                 {
                     var EmisDestEP = new IPEndPoint(IPAddress.Broadcast, port);
@@ -68,6 +67,7 @@ namespace JalteZa.Services
                 }
                 catch (Exception)
                 {
+                    return false;
                 }
             }
             catch (Exception)

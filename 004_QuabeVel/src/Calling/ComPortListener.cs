@@ -74,11 +74,10 @@ public class ComPortListener : ICallNotifier
 						// "B", which the frame checks compare against.
 						var buffer = new List<string>();
 
-						// Keeps reading until at least three bytes arrive and the tail test allows
-						// exit.
+						// Keeps reading until the buffer ends with the terminator FF F4 B.
 						while (
 								(buffer.Count < 3 ||
-								(buffer[buffer.Count - 1] != "B" && buffer[buffer.Count - 2] != "F4" && buffer[buffer.Count - 3] != "FF"))
+								(buffer[buffer.Count - 1] != "B" || buffer[buffer.Count - 2] != "F4" || buffer[buffer.Count - 3] != "FF"))
 						)
 						{
 							var size = _serialPort.BytesToRead;
@@ -160,11 +159,11 @@ public class ComPortListener : ICallNotifier
 				{
 					block.Add(encoded[j]);
 
-					// The block list grows on to the end of the input; it is added each time F4 is
-					// seen.
+					// A block ends at the first F4 after its start marker.
 					if (encoded[j] == "F4")
 					{
 						blocks.Add(block);
+						break;
 					}
 
 				}
@@ -191,8 +190,13 @@ public class ComPortListener : ICallNotifier
 		if (_settings.CallingSettings.CallNotifyCloud)
 		{
 			_logger.LogInformation("Notifying Mivabex customer instance of call.");
-			// Not awaited, so a failed cloud post does not stop the display notification.
-			_cloudNotifier.Start(lineOne, lineTwo);
+			// Not awaited, so a failed cloud post does not stop the display notification; its
+			// failure is logged and raised when it comes.
+			_cloudNotifier.Start(lineOne, lineTwo).ContinueWith(failed =>
+			{
+				_logger.LogError($"Failed to notify the cloud of the call. Exception: {failed.Exception}");
+				_errorEmitter.Emit(failed.Exception!.InnerException!, EErrorCodes.ConnectCloudUnavailable);
+			}, TaskContinuationOptions.OnlyOnFaulted);
 		}
 
 		if (_settings?.CallingSettings?.Devices?.Length > 0)
@@ -214,8 +218,9 @@ public class ComPortListener : ICallNotifier
 		var text1_conv = new StringBuilder();
 		var text2_conv = new StringBuilder();
 
-		// Decodes only when the byte at index 6 is "41"; otherwise both lines come out empty.
-		if (codes[6].Equals("41"))
+		// Decodes only when the byte at index 6 is "41"; otherwise, or in a shorter block, both
+		// lines come out empty.
+		if (codes.Count > 6 && codes[6].Equals("41"))
 		{
 			codes.RemoveRange(0, 6);
 			// Drops the header and these filler and marker values before reading text.

@@ -40,6 +40,7 @@ namespace QuabeVel.Calling
             };
 
             var tasks = new List<Task>();
+            var failed = false;
 
             // Send call notification to all devices
             // If any devices are not available, the call will not be logged as "Okay", but it will still ring the other devices locally
@@ -62,11 +63,11 @@ namespace QuabeVel.Calling
                             }
 
                             Logger.LogDebug($"Successfully sent call to {device.IP}: {device.Port}");
-                            ErrorEmitter.Resolve(EErrorCodes.PlayerCallFailed);
                         }
                         catch (Exception ex)
                         {
                             Logger.LogError(ex.Message + "Exception: " + ex);
+                            failed = true;
                             ErrorEmitter.Emit(ex, EErrorCodes.PlayerCallFailed);
                         }
                     }, CancellationToken);
@@ -80,6 +81,11 @@ namespace QuabeVel.Calling
                 try
                 {
                     await Task.WhenAll(tasks);
+                    // The failure is cleared only when every device took the call.
+                    if (!failed)
+                    {
+                        ErrorEmitter.Resolve(EErrorCodes.PlayerCallFailed);
+                    }
                 }
                 catch (Exception ex)
                 {

@@ -32,9 +32,9 @@ namespace QuabeVel.Calling
 
         public Task Start()
         {
-            try
+            while (!_cancellationToken.IsCancellationRequested)
             {
-                while (!_cancellationToken.IsCancellationRequested)
+                try
                 {
                     // Write this initialization in to the loop, so that if the socket dies it can
                     // be re-initialized.
@@ -51,15 +51,17 @@ namespace QuabeVel.Calling
 
                     HandleReceivedData(message);
                 }
-            }
-            catch (OperationCanceledException)
-            {
-                // Safe to ignore. Cancel signal sent by program.
-            }
-            catch (Exception ex)
-            {
-                _logger.LogError($"Unknown exception thrown by calling UDP listener. Exception: {ex}");
-                _errorEmitter.Emit(ex, EErrorCodes.UdpServerUnknownException);
+                catch (Exception) when (_cancellationToken.IsCancellationRequested)
+                {
+                    // Safe to ignore. Cancel signal sent by program.
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError($"Unknown exception thrown by calling UDP listener. Exception: {ex}");
+                    _errorEmitter.Emit(ex, EErrorCodes.UdpServerUnknownException);
+                    // The socket is made anew after a pause, as a ComPort listener that fails retries.
+                    _cancellationToken.WaitHandle.WaitOne(5000);
+                }
             }
             return Task.CompletedTask;
         }
@@ -90,7 +92,11 @@ namespace QuabeVel.Calling
                 if (_settings.CallingSettings.CallNotifyCloud)
                 {
                     _logger.LogInformation("Notifying Mivabex customer instance of call.");
-                    _cloudNotifier.Start(line_one, line_two);
+                    _cloudNotifier.Start(line_one, line_two).ContinueWith(failed =>
+                    {
+                        _logger.LogError($"Failed to notify the cloud of the call. Exception: {failed.Exception}");
+                        _errorEmitter.Emit(failed.Exception!.InnerException!, EErrorCodes.ConnectCloudUnavailable);
+                    }, TaskContinuationOptions.OnlyOnFaulted);
                 }
 
                 // Send call notification to all registered devices on this network, but only if there are devices

@@ -75,7 +75,7 @@ public class AdminWorker : BackgroundService
                     var parseResponse = JsonSerializer.Deserialize<AdminResponseCallHome>(response.Content);
                     if (parseResponse is not null)
                     {
-                        HandleResponse(parseResponse, stoppingToken);
+                        await HandleResponse(parseResponse, stoppingToken);
                     }
                     _errorEmitter.Resolve(EErrorCodes.AdminCloudUnavailable);
                 }

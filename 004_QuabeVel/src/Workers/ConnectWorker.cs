@@ -101,7 +101,7 @@ namespace QuabeVel.Workers
                         if (stoppingToken.IsCancellationRequested) break;
                         if (response.Status)
                         {
-                            HandleResponse(response, stoppingToken);
+                            await HandleResponse(response, stoppingToken);
                             // Any successful HTTP round trip clears the cloud-unavailable error,
                             // whatever the content turns out to be.
                             _errorEmitter.Resolve(EErrorCodes.ConnectCloudUnavailable);
@@ -154,7 +154,7 @@ namespace QuabeVel.Workers
             }
             catch (Exception exc)
             {
-                _log.LogError("Failed to parse JSON", exc);
+                _log.LogError(exc, "Failed to parse JSON");
                 _errorEmitter.Emit(exc, EErrorCodes.JsonParseFailed);
                 return;
             }
@@ -180,7 +180,7 @@ namespace QuabeVel.Workers
                 if (connectResponse.Request != null && !cancellationToken.IsCancellationRequested)
                 {
                     var parseFailureResponse = await _httpClient.SendPostRequest(connectResponse);
-                    HandleResponse(parseFailureResponse, cancellationToken);
+                    await HandleResponse(parseFailureResponse, cancellationToken);
                 }
                 return;
             }
@@ -206,8 +206,8 @@ namespace QuabeVel.Workers
                     // ignored.
                     var requestData = connectRequest.Request.Requests[0];
 
-                    // An empty device list stops the call. A null device list does not stop here.
-                    if (systemDevices is { Length: 0 })
+                    // With no devices, empty or not set, the call stops here.
+                    if (systemDevices is null or { Length: 0 })
                     {
                         return; //We can't send it anywhere.
                     }
@@ -350,7 +350,7 @@ namespace QuabeVel.Workers
             if (connectResponse != null && !cancellationToken.IsCancellationRequested)
             {
                 var httpResponse = await _httpClient.SendPostRequest(connectResponse);
-                HandleResponse(httpResponse, cancellationToken);
+                await HandleResponse(httpResponse, cancellationToken);
             }
         }
     }

@@ -276,8 +276,7 @@ namespace QuabeVel.Workers
             var responseXml = string.Empty;
             var errorMessage = string.Empty;
             // Retries every five seconds until a non-empty reply arrives or shutdown is requested.
-            // If cancellation ends the loop first, responseXml stays empty, yet the success log
-            // below still runs.
+            // If cancellation ends the loop first, responseXml stays empty and nothing below runs.
             while (string.IsNullOrEmpty(responseXml) && !cancellationToken.IsCancellationRequested)
             {
                 try
@@ -312,6 +311,11 @@ namespace QuabeVel.Workers
                 {
                     _errorEmitter.Resolve(EErrorCodes.PmsConnectionFailed);
                 }
+            }
+
+            if (string.IsNullOrEmpty(responseXml))
+            {
+                return;
             }
 
             _log.LogCritical("Session Worker initialised, connection with SystmOne established.");

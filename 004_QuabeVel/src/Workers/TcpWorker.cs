@@ -47,7 +47,7 @@ public class TcpWorker : BackgroundService
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
     {
-        await Task.Run(() =>
+        await Task.Run(async () =>
         {
             string logMessage = string.Empty;
 
@@ -61,7 +61,7 @@ public class TcpWorker : BackgroundService
             }
 
             _log.LogInformation(logMessage);
-            Listen(stoppingToken);
+            var listening = Listen(stoppingToken);
 
             if (!_settings.ContactAdmin)
             {
@@ -85,6 +85,8 @@ public class TcpWorker : BackgroundService
                     }), stoppingToken);
                 };
             }
+
+            await listening;
         }, stoppingToken);
     }
 
@@ -97,11 +99,20 @@ public class TcpWorker : BackgroundService
             return;
         }
 
-        using var client = new TcpClient();
-            
-        await client.ConnectAsync(new IPEndPoint(IPAddress.Parse(primaryService.IP), primaryService.Port), stoppingToken);
+        try
+        {
+            using var client = new TcpClient();
 
-        WriteToStream(client.GetStream(), message);
+            await client.ConnectAsync(new IPEndPoint(IPAddress.Parse(primaryService.IP), primaryService.Port), stoppingToken);
+
+            WriteToStream(client.GetStream(), message);
+        }
+        catch (Exception e)
+        {
+            // Raised from an event handler: an error here is logged, not emitted, so it cannot
+            // start another report to the unreachable primary.
+            _log.LogError($"Exception thrown whilst reporting to the primary service. Exception: {e}");
+        }
     }
 
     private async Task Listen(CancellationToken stoppingToken)
@@ -119,9 +130,10 @@ public class TcpWorker : BackgroundService
             while (!stoppingToken.IsCancellationRequested)
             {
                 client = await server.AcceptTcpClientAsync(stoppingToken);
-                _connectedClients.Add(client);
+                lock (_connectedClients) _connectedClients.Add(client);
 
-                HandleConnectedClient(client, stoppingToken);
+                var connected = client;
+                _ = Task.Run(() => HandleConnectedClient(connected, stoppingToken), stoppingToken);
             }
         }
         catch (OperationCanceledException)
@@ -148,18 +160,21 @@ public class TcpWorker : BackgroundService
 
             var request = ReadFromStream(stream);
 
-            HandleMessage(request, respond, stoppingtoken);
-
-            _connectedClients.Remove(client);
+            HandleMessage(request, respond, ((IPEndPoint)client.Client.RemoteEndPoint!).Address, stoppingtoken);
         }
         catch (Exception e)
         {
             _log.LogError($"Exception thrown whilst handling TCP client connection. Exception: {e}");
             _errorEmitter.Emit(e, Enums.EErrorCodes.TcpServerUnknownException);
         }
+        finally
+        {
+            lock (_connectedClients) _connectedClients.Remove(client);
+            client.Dispose();
+        }
     }
 
-    void HandleMessage(string message, Action<string> respond, CancellationToken stoppingToken)
+    void HandleMessage(string message, Action<string> respond, IPAddress senderAddress, CancellationToken stoppingToken)
     {
         if (string.IsNullOrEmpty(message))
         {
@@ -288,7 +303,7 @@ public class TcpWorker : BackgroundService
                 case "GetConnectedServices":
                     {
                         respond(JsonSerializer.Serialize(new SocketCommand<MivabexService[]>{
-                            MessageType = "GetServicesStatuses",
+                            MessageType = "GetConnectedServices",
                             Data = _serviceManager.Services,
                             Sender = _serviceManager.CurrentServiceSocketCommandSenderInfo
                         }));
@@ -340,6 +355,15 @@ public class TcpWorker : BackgroundService
                 case "UpdateApplications":
                     {
                         _log.LogDebug($"Received request to update Mivabex applications.");
+
+                        // Applications are downloaded only at the word of this machine or of the
+                        // primary service, which forwards the admin's update actions.
+                        if (!IPAddress.IsLoopback(senderAddress) && !_utils.HostIPAddresses.Contains(senderAddress.ToString())
+                            && _serviceManager.PrimaryService?.IP != senderAddress.ToString())
+                        {
+                            _log.LogError($"Refused request to update Mivabex applications from {senderAddress}.");
+                            break;
+                        }
 
                         var updateApplicationRequest = JsonSerializer.Deserialize<UpdateServiceTcpRequestBody>(genericSocketCommand.Data);
 
@@ -397,6 +421,8 @@ public class TcpWorker : BackgroundService
     {
         var endOfTransmission = false;
         var data = string.Empty;
+        // Keeps the bytes of a character split between two reads until the rest arrives.
+        var decoder = System.Text.Encoding.UTF8.GetDecoder();
 
         stream.Socket.ReceiveTimeout = _receivingTimoutInterval; // If we don't receive a response within this period, just complete
 
@@ -406,13 +432,11 @@ public class TcpWorker : BackgroundService
 
             try
             {
-                stream.Read(buffer, 0, _receivingBufferSize);
+                var read = stream.Read(buffer, 0, _receivingBufferSize);
+                var chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(_receivingBufferSize)];
 
-                // While reading, a lot of empty bytes are set to 0,
-                // which tricks the C# ASCII repository into thinking
-                // the data is not multiple characters long (just one).
-                // We'll manually remove them for now - a bit ugly but it works. 
-                var strRep = System.Text.Encoding.ASCII.GetString(buffer).Replace("\0", "");
+                // Any NUL characters received are removed.
+                var strRep = new string(chars, 0, decoder.GetChars(buffer, 0, read, chars, 0)).Replace("\0", "");
 
                 if (string.IsNullOrEmpty(strRep))
                 {
@@ -433,7 +457,7 @@ public class TcpWorker : BackgroundService
 
     void WriteToStream(NetworkStream stream, string data)
     {
-        byte[] messageBytes = System.Text.Encoding.ASCII.GetBytes(data + Environment.NewLine);
+        byte[] messageBytes = System.Text.Encoding.UTF8.GetBytes(data + Environment.NewLine);
         stream.Write(messageBytes, 0, messageBytes.Length);
     }
 }

@@ -76,8 +76,8 @@ public sealed class EmisWebWorker : PmsWorker
             };
 
             // An empty id array means no filter, so every booked patient is returned. A patient
-            // with several bookings appears once per booking.
-            if (ids.Length == 0 || ids.Contains(patientIdString))
+            // with several bookings appears once.
+            if ((ids.Length == 0 || ids.Contains(patientIdString)) && !patients.Any(added => added.IntegrationPatientId == patientIdString))
             {
                 patients.Add(patient);
             }

@@ -26,8 +26,8 @@ internal partial class EmisXmlParser
         text += demographics.WorkTelephone != null ? $" Work telephone number: {demographics.WorkTelephone}\n" : string.Empty;
         text += demographics.Email != null ? $" Email Address: {demographics.Email}\n" : string.Empty;
         text += demographics.NextOfKin != null ? $" Next of Kin: {demographics.NextOfKin}\n" : string.Empty;
-        // The built text goes in as a comment.
-        return new SnomedData("37331000000100", "Arrive Demographic Update Notification:", text, "Comment", null, null);
+        // The built text goes in as a comment when the settings ask for one.
+        return new SnomedData("37331000000100", "Arrive Demographic Update Notification:", text, fileBackAsComment ? "Comment" : null, null, null);
     }
 
     /// <summary>

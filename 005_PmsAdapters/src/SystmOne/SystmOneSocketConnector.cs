@@ -34,8 +34,10 @@ namespace PmsAdapters.SystmOne
         {
             var responseData = string.Empty;
 
-            // ASCII encode the xml string, then get its byte array
-            var sendBytes = Encoding.ASCII.GetBytes(requestXml);
+            // UTF-8 encode the xml string, as its declaration says, then get its byte array
+            var sendBytes = Encoding.UTF8.GetBytes(requestXml);
+            // Keeps the bytes of a character split between two reads until the rest arrives.
+            var decoder = Encoding.UTF8.GetDecoder();
 
             // All the socket code has to go in the using statement, so it closes the socket properly.
             using (var sender = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
@@ -54,7 +56,8 @@ namespace PmsAdapters.SystmOne
                 sender.Send(sendBytes);
 
                 // Wait for the server to respond
-                if (sender.Receive(readBytes) < 1)
+                var read = sender.Receive(readBytes);
+                if (read < 1)
                 {
                     // A first read of zero bytes means the peer closed before replying, or sent
                     // nothing.
@@ -62,7 +65,7 @@ namespace PmsAdapters.SystmOne
                 }
 
                 // Got some data, so decode it and append it to the response.
-                responseData += Encoding.ASCII.GetString(readBytes).Replace("\0", string.Empty);
+                responseData += Decode(decoder, readBytes, read);
 
                 // Loop until the response is valid xml.
                 var loopCount = 50;
@@ -74,11 +77,10 @@ namespace PmsAdapters.SystmOne
                 {
                     readBytes = new byte[sender.ReceiveBufferSize];
 
-                    sender.Receive(readBytes);
+                    read = sender.Receive(readBytes);
 
-                    // The buffer is zero-filled, so stripping "\0" removes the unused tail. It
-                    // would also remove any NUL byte the server actually sent.
-                    responseData += Encoding.ASCII.GetString(readBytes).Replace("\0", string.Empty);
+                    // Only the bytes read are decoded. Any NUL byte the server sent is removed.
+                    responseData += Decode(decoder, readBytes, read);
 
                     loopCount--;
                 }
@@ -90,6 +92,12 @@ namespace PmsAdapters.SystmOne
             }
 
             return responseData;
+        }
+
+        private static string Decode(Decoder decoder, byte[] bytes, int count)
+        {
+            var chars = new char[Encoding.UTF8.GetMaxCharCount(count)];
+            return new string(chars, 0, decoder.GetChars(bytes, 0, count, chars, 0)).Replace("\0", string.Empty);
         }
 
         /// <summary>

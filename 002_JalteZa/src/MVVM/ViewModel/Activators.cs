@@ -256,7 +256,9 @@ namespace JalteZa.MVVM.ViewModel
             // The command ignores its parameter and always submits the current field values.
             SubmitCommand = new RelayCommand(c => { SubmitRequest(); });
             CopyDeviceIDCommand = new RelayCommand(c => { 
-                // DeviceID is empty until a SystmOne authorisation has returned one.
+                // DeviceID is empty until a SystmOne authorisation has returned one, and then there
+                // is nothing to copy.
+                if (string.IsNullOrEmpty(DeviceID)) return;
                 Clipboard.SetText(DeviceID);
                 alertService.SendMessage("Copied DeviceID to Clipboard.", MessageType.Success, 5000);
             });

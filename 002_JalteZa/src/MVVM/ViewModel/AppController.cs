@@ -333,11 +333,8 @@ namespace JalteZa.MVVM.ViewModel
                 thirdPartyServices.Add("TeamViewer");
             }
 
-            // With none found the previous text stays, so an earlier "TeamViewer" is not cleared.
-            if (thirdPartyServices.Count > 0)
-            {
-                ThirdPartyServices = String.Join(", ", thirdPartyServices);
-            }
+            // With none found the text goes back to "-".
+            ThirdPartyServices = thirdPartyServices.Count > 0 ? String.Join(", ", thirdPartyServices) : "-";
         }
     }
 }

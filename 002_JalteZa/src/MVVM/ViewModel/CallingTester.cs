@@ -47,6 +47,11 @@ namespace JalteZa.MVVM.ViewModel
                 }
                 else
                 {
+                    // A TCP type left by a device call is not one a service call can use.
+                    if (MessagingType == "Tcp")
+                    {
+                        MessagingType = MessagingType;
+                    }
                     CanEditMessagingType = true;
                     ShowMachineName = true;
                     ShowIP = false;
@@ -216,9 +221,7 @@ namespace JalteZa.MVVM.ViewModel
 
             CheckCanSendCommand = new RelayCommand(o =>
             {
-                // Only checks the two text lines; it ignores call type, messaging type and port,
-                // unlike CheckCanSend.
-                CanSend = !(string.IsNullOrEmpty(LineOne) || string.IsNullOrEmpty(LineTwo)) ? true : false;
+                CheckCanSend();
             });
 
             SelectMessagingTypeCommand = new RelayCommand(o =>

@@ -59,14 +59,21 @@ namespace JalteZa.MVVM.ViewModel
         private void GetConnectedServices()
         {
             // An async lambda passed to Task makes an async void delegate, so the task completes
-            // at the first await and exceptions from the fetch are not seen by this Task.
+            // at the first await; a failed fetch is caught here and shown as an alert.
             var task = new Task(async () =>
             {
-                _alertService.SendMessage("Requested connected service update.", MessageType.Info, 5000);
-                Services = await _serviceController.GetConnectedServices(); 
-                _alertService.SendMessage("Updated list of connected services.", MessageType.Success, 5000);
-                // Local time, short format, for example "Last updated at: 14:05".
-                LastUpdate = "Last updated at: " + DateTime.Now.ToShortTimeString();
+                try
+                {
+                    _alertService.SendMessage("Requested connected service update.", MessageType.Info, 5000);
+                    Services = await _serviceController.GetConnectedServices(); 
+                    _alertService.SendMessage("Updated list of connected services.", MessageType.Success, 5000);
+                    // Local time, short format, for example "Last updated at: 14:05".
+                    LastUpdate = "Last updated at: " + DateTime.Now.ToShortTimeString();
+                }
+                catch (Exception ex)
+                {
+                    _alertService.SendMessage($"Failed to update connected services. Exception: {ex.Message}", MessageType.Error, 5000);
+                }
             }, _stoppingToken);
 
             task.Start();

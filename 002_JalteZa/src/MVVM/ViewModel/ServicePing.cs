@@ -154,8 +154,7 @@ namespace JalteZa.MVVM.ViewModel
             await Task.Run(async () =>
             {
                 PingResultMessage = string.Empty;
-                // Attempt is set and then cleared at the start of the try, so it is true only
-                // until the send begins.
+                // Attempt is true while the ping is under way.
                 Attempt = true;
 
                 SocketCommand<bool> command = new SocketCommand<bool>
@@ -169,8 +168,6 @@ namespace JalteZa.MVVM.ViewModel
 
                 try
                 {
-                    Attempt = false;
-
                     response = string.Empty;
 
                     // With no IP the client sends to its own configured endpoint; otherwise IP is
@@ -204,6 +201,10 @@ namespace JalteZa.MVVM.ViewModel
                     PingResultMessage = $"Failed to ping service. Exception: {ex.Message}.";
 
                     _alertService.SendMessage("Ping failed.", MessageType.Error, 5000);
+                }
+                finally
+                {
+                    Attempt = false;
                 }
             }, _stoppingToken);
         }

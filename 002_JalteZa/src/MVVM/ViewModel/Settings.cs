@@ -55,6 +55,8 @@ namespace JalteZa.MVVM.ViewModel
 
         private int _newDevicePort = 7473;
 
+        private bool _canRestartClientServices;
+
         private string _newDeviceType = string.Empty;
 
         private string _newDeviceAllowedHosts = string.Empty;
@@ -70,7 +72,15 @@ namespace JalteZa.MVVM.ViewModel
         public ICommand MessageTypeChangedCommand { get; set; }
         public ICommand MivabexClientIdChangedCommand { get; set; }
 
-        public bool CanRestartClientServices { get; set; }
+        public bool CanRestartClientServices
+        {
+            get { return _canRestartClientServices; }
+            set
+            {
+                _canRestartClientServices = value;
+                OnPropertyChanged(nameof(CanRestartClientServices));
+            }
+        }
 
 
         public bool ManualEntry
@@ -488,7 +498,15 @@ namespace JalteZa.MVVM.ViewModel
                 }
             };
 
-            _appSettingsService.SetSettings(settings);
+            try
+            {
+                _appSettingsService.SetSettings(settings);
+            }
+            catch (Exception ex)
+            {
+                _alertService.SendMessage($"Failed to update settings. Exception: {ex.Message}", MessageType.Error, 5000);
+                return;
+            }
             _alertService.SendMessage("Settings have been updated.", MessageType.Success, 5000);
         }
 
