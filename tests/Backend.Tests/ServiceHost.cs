@@ -74,10 +74,10 @@ public sealed class ServiceHost : IDisposable
     {
         using var client = new System.Net.Sockets.TcpClient("127.0.0.1", Port);
         using var stream = client.GetStream();
-        var bytes = Encoding.ASCII.GetBytes(message + "\n");
+        var bytes = Encoding.UTF8.GetBytes(message + "\n");
         stream.Write(bytes, 0, bytes.Length);
         client.Client.Shutdown(SocketShutdown.Send);
-        using var reader = new StreamReader(stream, Encoding.ASCII);
+        using var reader = new StreamReader(stream, Encoding.UTF8);
         return reader.ReadToEnd().Trim();
     }
 

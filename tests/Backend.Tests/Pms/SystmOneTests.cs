@@ -34,12 +34,12 @@ public sealed class SystmOnePeer : IDisposable
                 var buffer = new byte[65536];
                 while (!text.Contains("</ClientIntegrationRequest>"))
                 {
-                    text += Encoding.ASCII.GetString(buffer, 0, await stream.ReadAsync(buffer));
+                    text += Encoding.UTF8.GetString(buffer, 0, await stream.ReadAsync(buffer));
                 }
                 var request = new XmlDocument();
                 request.LoadXml(text);
                 lock (Requests) Requests.Add(request);
-                var reply = Encoding.ASCII.GetBytes(answer(request.DocumentElement!["Function"]!.InnerText, request));
+                var reply = Encoding.UTF8.GetBytes(answer(request.DocumentElement!["Function"]!.InnerText, request));
                 await stream.WriteAsync(reply);
             }
         });
@@ -71,7 +71,7 @@ public class SystmOneTests
             "<Result><Identity><PseudoNumber>P22</PseudoNumber></Identity>" + Appointment("a5", "Finished") + "</Result>" +
             "<Result><Identity></Identity>" + Appointment("a6", "Booked") + "</Result>"),
         "GetPatientRecord" => request.SelectSingleNode("//Identity/NhsNumber")?.InnerText == "111"
-            ? Reply(function, "<Demographics><FirstName>Ann</FirstName><Surname>Lee</Surname><DateOfBirth>1980-04-07</DateOfBirth><Sex>M</Sex><Ethnicity Term=\"White\" /></Demographics>")
+            ? Reply(function, "<Demographics><FirstName>Zoë</FirstName><Surname>Lee</Surname><DateOfBirth>1980-04-07</DateOfBirth><Sex>M</Sex><Ethnicity Term=\"White\" /></Demographics>")
             : Reply(function, "<ErrorMessage>Patient not found</ErrorMessage>"),
         _ => Reply(function, request.SelectSingleNode("//AppointmentUID")?.InnerText == "missing" ? "<ErrorMessage>No such appointment</ErrorMessage>" : "<RecordState>Updated</RecordState>")
     };
@@ -92,7 +92,7 @@ public class SystmOneTests
         Assert.DoesNotContain(Worker(peer, true).GetAllAppointments(), a => a.IntegrationAppointmentId == "a3");
 
         var patient = Assert.Single(worker.GetPatients(["111:NHS", "P22:PN", "nocolon"]));
-        Assert.Equal(("111:NHS", "07/04/1980", "1", "White"), (patient.IntegrationPatientId, patient.Dob, patient.Sex, patient.Ethnicity));
+        Assert.Equal(("111:NHS", "Zoë", "07/04/1980", "1", "White"), (patient.IntegrationPatientId, patient.FirstName, patient.Dob, patient.Sex, patient.Ethnicity));
         Assert.Equal("P22", peer.Requests.Last().SelectSingleNode("//Identity/PseudoNumber")!.InnerText);
 
         var clinician = Assert.Single(worker.GetClinicians([]));
@@ -110,8 +110,9 @@ public class SystmOneTests
         worker.ArrivePatients("111:NHS", "a1");
         Assert.Equal(("a1", "Arrived", "111"), (peer.Requests.Last().SelectSingleNode("//AppointmentUID")!.InnerText, peer.Requests.Last().SelectSingleNode("//Appointment/Status")!.InnerText, peer.Requests.Last().SelectSingleNode("//Identity/NhsNumber")!.InnerText));
 
-        worker.SendHealthUpdateV2("P22:PN", [new SnomedData("123", "label", "text", null, null, null)]);
+        worker.SendHealthUpdateV2("P22:PN", [new SnomedData("123", "label", "café", null, null, null)]);
         Assert.Equal("123", ((XmlElement)peer.Requests.Last().SelectSingleNode("//ClinicalCode/Code")!).GetAttribute("Code"));
+        Assert.Contains("café", peer.Requests.Last().OuterXml);
 
         var failure = Assert.Throws<PmsException>(() => worker.ArrivePatients("111:NHS", "missing"));
         Assert.Equal(EArrivalResult.PmsInternalError, failure.Data["Status"]);

@@ -25,6 +25,7 @@ public class ConnectJobTests
         using var cloud = new CloudPeer();
         cloud.Requests.Enqueue("""{"message":"Not authenticated","parentalNagging":{"requestType":"yourMomWantsHelpWithTheVCR","requestId":"00000000"}}""");
         cloud.Requests.Enqueue("{}");
+        cloud.Requests.Enqueue("""{"parentalNagging":{"requestType":"clinicianCallReplacementUpdate","requestId":"rep-1"},"request":{"request":[{"data":"not json"}]}}""");
         using var service = new ServiceHost(Integrating(cloud));
 
         var first = await cloud.Posted("parental-nagging", "\"request_type\":\"alive\"");
@@ -33,6 +34,7 @@ public class ConnectJobTests
         Assert.Contains("\"Client\":\"test-client\"", first);
         Assert.Contains("\"errorLog\":[]", first);
         Assert.Contains("\"request_type\":\"alive\"", later);
+        await cloud.Posted("parental-nagging", "\"code\":100", "is an invalid JSON literal");
         var token = cloud.Http.Received[0].Authorization!.Split('.');
         Assert.Equal(3, token.Length);
     }

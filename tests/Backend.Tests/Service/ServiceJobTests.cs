@@ -78,6 +78,22 @@ public class ServiceJobTests
 
         Assert.Contains("\"D300Message\":{\"Line1\":\"Ann Lee\",\"Line2\":\"DR KHAN\"}", await device.WaitFor(_ => true));
         Assert.Contains("\"doctor\":\"Ann Lee\",\"client\":\"DR KHAN\"", await cloud.Posted("patient-call"));
+
+        // A frame too short to decode, then one whose padding byte 0B ends its first part, then
+        // two frames in one write: each whole frame is one call.
+        board.Write([0x10, 0xFF, 0x01, 0xFE, 0x11, 0x12, 0xFF, 0xF4, 0x0B]);
+        board.Flush();
+        await Task.Delay(500);
+        board.Write([0x10, 0xFF, 0x01, 0xFE, 0x11, 0x12, 0x13, 0x14, 0x15, 0x16, 0x41, (byte)'B', 0x41, (byte)'D', 0x41, (byte)'o', 0x41, (byte)'R', 0x41, 0x0B]);
+        board.Flush();
+        await Task.Delay(500);
+        board.Write([0x41, (byte)' ', 0xFF, 0xF4, 0x0B]);
+        board.Flush();
+        Assert.Contains("\"Line1\":\"Bo\",\"Line2\":\"DR\"", await device.WaitFor(call => call.Contains("Bo")));
+        byte[] Frame(string one, string two) => [0x10, 0xFF, 0x01, 0xFE, 0x11, 0x12, 0x13, 0x14, 0x15, 0x16, .. one.Zip(two, (a, b) => new byte[] { 0x41, (byte)a, 0x41, (byte)b }).SelectMany(group => group), 0xFF, 0xF4, 0x0B];
+        board.Write([.. Frame("Cy", "DR"), .. Frame("Di", "DR")]);
+        board.Flush();
+        Assert.Contains("\"Line1\":\"Cy\",\"Line2\":\"DR\"", await device.WaitFor(call => call.Contains("Cy")));
         GC.KeepAlive(slave);
     }
 
@@ -107,13 +123,14 @@ public class ServiceJobTests
         service.Send("RestartComputer", false);
         service.Send("RollbackApplications", new[] { "LanvaRia" });
         current.Data.ClientID = "changed-client";
-        service.Send("SetQuabeVelSettings", current.Data);
+        var changed = JsonSerializer.Serialize(current.Data).Replace("changed-client", "changed-clïent");
+        service.Send($$"""{"MessageType":"SetQuabeVelSettings","Data":{{changed}}}""");
 
         var log = await ToolsLog(folder, "MivabexServiceUpdater.exe restart\nMivabexServiceUpdater.exe restart");
         Assert.Equal(
             ["net.exe stop TeamViewer", "net.exe start TeamViewer", "MivabexServiceUpdater.exe restart", "shutdown.exe /r /f /t 00", "MivabexServiceUpdater.exe rollback", "MivabexServiceUpdater.exe restart"],
             log.Trim().Split('\n'));
-        Assert.Contains("changed-client", File.ReadAllText(Path.Combine(folder, ServiceHost.SettingsFileName)));
+        Assert.Equal("changed-clïent", JsonSerializer.Deserialize<QuabeVelSettings>(File.ReadAllText(Path.Combine(folder, ServiceHost.SettingsFileName)))!.ClientID);
 
         service.Send("UpdateApplications", new { updateUrl = cloud.Url, apps = new[] { "LanvaRia" } });
         Assert.Contains("MivabexServiceUpdater.exe update", await ToolsLog(folder, "update"));
@@ -170,6 +187,17 @@ public class ServiceJobTests
     }
 
     [Fact]
+    public async Task AnAdminActionThatFailsIsReportedAsAnError()
+    {
+        using var cloud = new CloudPeer { AdminActions = () => $$"""{"actions":[{"action":"restart","entities":["TeamViewer"],"serviceId":"{{Guid.NewGuid()}}"}]}""" };
+        var settings = ConnectJobTests.Integrating(cloud);
+        settings.ContactAdmin = true;
+        using var service = new ServiceHost(settings, folder: FolderWithTools());
+
+        await cloud.Posted("parental-nagging", "\"code\":300");
+    }
+
+    [Fact]
     public async Task ASecondaryForwardsItsErrorsAndTheirResolutionToThePrimary()
     {
         using var cloud = new CloudPeer();
@@ -187,5 +215,10 @@ public class ServiceJobTests
         Assert.Equal(30, error.GetProperty("Data").GetProperty("code").GetInt32());
         Assert.Equal(settings.ServiceID, error.GetProperty("Data").GetProperty("serviceId").GetGuid());
         await primary.WaitFor(message => message.Contains("\"ReportErrorResolved\""));
+
+        // With the primary gone, the reports fail and the service goes on.
+        primary.Dispose();
+        await Task.Delay(4000);
+        Assert.Contains("PingResponse", service.Send("PingRequest", false));
     }
 }
