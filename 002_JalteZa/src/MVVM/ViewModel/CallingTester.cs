@@ -50,7 +50,7 @@ namespace JalteZa.MVVM.ViewModel
                     // A TCP type left by a device call is not one a service call can use.
                     if (MessagingType == "Tcp")
                     {
-                        MessagingType = MessagingType;
+                        MessagingType = string.Empty;
                     }
                     CanEditMessagingType = true;
                     ShowMachineName = true;
