@@ -19,33 +19,33 @@ public sealed class EmisActivatorService : IActivatorService
         {
             EmisAuth auth = (EmisAuth)credentials;
             //Setup vars to pass in and out
-            object? pvarDBIDOut = null, pbstrGIUIDOut = null, pvarIntegracionStatus = null, pbstrUidOut = null,
-            pvarErrorMessage = null, piStackHeightOut = null, pbstrError = null;
-            object? pbstrLogonIdOut = null, pvarLogonDBIDOut = null, pvarLogonStatus = null;
+            object? cdb = null, productName = null, version = null, loginId = null,
+            initialiseError = null, initialiseOutcome = null, initialiseSessionId = null;
+            object? sessionId = null, logonError = null, logonOutcome = null;
             PatientAccessEMISWebV4_1 patientAccessEMISWebV41 = (PatientAccessEMISWebV4_1)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("B8AAC236-DD63-4F43-8058-0843B6F14E0B")));
-            patientAccessEMISWebV41.InitializeWithID(2, credentials.Ip, credentials.Uci, credentials.VolumeGroup, credentials.Db,
-                credentials.SupplierId, out pvarDBIDOut, out pbstrGIUIDOut, out pvarIntegracionStatus,
-                out pbstrUidOut, out pvarErrorMessage, out piStackHeightOut, out pbstrError);
+            patientAccessEMISWebV41.InitializeWithID(2, auth.Ip, auth.Uci, auth.VolumeGroup, auth.Db,
+                auth.SupplierId, out cdb, out productName, out version,
+                out loginId, out initialiseError, out initialiseOutcome, out initialiseSessionId);
 
-            string? errorMessage = (string?)pvarErrorMessage;
+            string? errorMessage = (string?)initialiseError;
             if (!string.IsNullOrEmpty(errorMessage))
                 throw new PmsAuthenticationException(errorMessage);
             // Initialise statuses 1 and 4 both count as success; any other number fails, while a
             // status that does not parse as an integer is let through.
-            if (int.TryParse(piStackHeightOut.ToString(), out int initializeResult) && initializeResult != 1 && initializeResult != 4)
-                throw new PmsAuthenticationException($"Initialise request failed with status: {piStackHeightOut}");
+            if (int.TryParse(initialiseOutcome.ToString(), out int initializeResult) && initializeResult != 1 && initializeResult != 4)
+                throw new PmsAuthenticationException($"Initialise request failed with status: {initialiseOutcome}");
 
-            patientAccessEMISWebV41.Logon((string)pbstrUidOut, credentials.Username, credentials.Password, out pbstrLogonIdOut, out pvarLogonDBIDOut, out pvarLogonStatus);
-            // The error message checked here is the one set by InitializeWithID, since Logon takes
-            // no error output.
-            if (!string.IsNullOrEmpty((string?)pvarErrorMessage))
+            patientAccessEMISWebV41.Logon((string)loginId, auth.Username, auth.Password, out sessionId, out logonError, out logonOutcome);
+            // The error checked here is the one InitializeWithID set; Logon's own error output is
+            // not read.
+            if (!string.IsNullOrEmpty((string?)initialiseError))
                 return null;
             // Only logon status 1 yields the logon id; a status that does not parse as an integer
             // falls through to return it.
-            if (int.TryParse(pvarLogonStatus.ToString(), out int logonResult) && logonResult != 1)
+            if (int.TryParse(logonOutcome.ToString(), out int logonResult) && logonResult != 1)
                 return null;
 
-            return (string?)pbstrLogonIdOut;
+            return (string?)sessionId;
         }
         catch (Exception ex)
         {
