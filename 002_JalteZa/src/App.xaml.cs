@@ -29,7 +29,7 @@ namespace JalteZa {
                 serviceCollection.AddSingleton<JalteZa.Contracts.IServiceController, JalteZa.Services.SPServiceController>();
                 serviceCollection.AddSingleton<JalteZa.Contracts.IAppSettingsService, JalteZa.Services.SPAppSettingsService>();
             }
-            var settings = System.Text.Json.JsonSerializer.Deserialize<Shared.Core.Models.QuabeVelSettings>(((Shared.Core.Contracts.IFileWorker)new Shared.Core.FileWorker()).GetFileContents($"C:\\ProgramData\\Mivabex\\QuabeVel\\Settings.json"));
+            var settings = System.Text.Json.JsonSerializer.Deserialize<Shared.Core.Models.QuabeVelSettings>(new Shared.Core.FileWorker().GetFileContents("C:\\ProgramData\\Mivabex\\QuabeVel\\Settings.json"));
             if (settings == null)
             {
                 settings = new Shared.Core.Models.QuabeVelSettings();

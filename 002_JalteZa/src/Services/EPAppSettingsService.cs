@@ -17,17 +17,10 @@ namespace JalteZa.Services
         /// </summary>
         public override void SetSettings(QuabeVelSettings settings)
         {
-            try
-            {
-                string settingsJson = JsonSerializer.Serialize(settings);
-                this.FileWorker.WriteToFile("C:\\ProgramData\\Mivabex\\QuabeVel\\Settings.json", settingsJson);
-                // Runs only if the write did not throw; a failure in either step goes to the caller.
-                this._serviceController.RestartService("QuabeVel");
-            }
-            catch (Exception ex)
-            {
-                throw;
-            }
+            string settingsJson = JsonSerializer.Serialize(settings);
+            this.FileWorker.WriteToFile("C:\\ProgramData\\Mivabex\\QuabeVel\\Settings.json", settingsJson);
+            // Runs only if the write did not throw; a failure in either step goes to the caller.
+            this._serviceController.RestartService("QuabeVel");
         }
     }
 }

@@ -54,8 +54,8 @@ namespace JalteZa.Services
         {
             try
             {
-                using System.ServiceProcess.ServiceController? service = new System.ServiceProcess.ServiceController(serviceName);
-                return service != null ? service.Status : default;
+                using System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController(serviceName);
+                return service.Status;
             }
             catch (Exception ex)
             {

@@ -43,7 +43,7 @@ namespace JalteZa.Services
                     {
                         ServiceStatusSummary? statusSummary = await this.GetServicesStatus();
                         if (statusSummary != null)
-                            OnServiceStatuesUpdate(statusSummary);
+                            OnServicesStatusUpdated(statusSummary);
                     }
                     catch (InvalidOperationException ex)
                     {
@@ -59,7 +59,6 @@ namespace JalteZa.Services
                     }
                     await Task.Delay(2000);
                 }
-                return;
             }, this.CancellationToken);
             pollingTask.Start();
         }
@@ -82,6 +81,6 @@ namespace JalteZa.Services
         }
 
         public event EventHandler<ServiceStatusSummary>? ServicesStatusUpdated;
-        private void OnServiceStatuesUpdate(ServiceStatusSummary statusSummary) => ServicesStatusUpdated?.Invoke(this, statusSummary);
+        private void OnServicesStatusUpdated(ServiceStatusSummary statusSummary) => ServicesStatusUpdated?.Invoke(this, statusSummary);
     }
 }

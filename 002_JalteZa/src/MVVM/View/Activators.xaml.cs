@@ -8,7 +8,7 @@ namespace JalteZa.MVVM.View
     public partial class Activators : UserControl
     {
         /// <summary>
-        /// The call type picker is declared in the markup with no items set.
+        /// The PMS provider picker and its choices are declared in the markup.
         /// </summary>
         public Activators()
         {
