@@ -48,53 +48,52 @@ public class MivabexServicesError
             AppointmentSystemID = appointmentSystemID;
         }
         // Check for low severity
-        var codeValue = (int)code;
         if (new[] {
-            30,
-            31
-            }.Contains(codeValue))
+            EErrorCodes.JsonParseFailed,
+            EErrorCodes.XmlParseFailed
+            }.Contains(code))
         {
             Severity = EErrorSeverity.Low;
         }
         // Check for medium severity
         if (new[] {
-            200,
-            40,
-            41,
-            59,
-            69,
-            70,
-            }.Contains(codeValue))
+            EErrorCodes.PmsUnknownError,
+            EErrorCodes.ComPortNotFound,
+            EErrorCodes.ComPortAccessDenied,
+            EErrorCodes.TcpServerUnknownException,
+            EErrorCodes.UdpServerUnknownException,
+            EErrorCodes.CallListenerInitialisationFailed,
+            }.Contains(code))
         {
             Severity = EErrorSeverity.Medium;
         }
         // Check for high severity
         if (new[] {
-            1,
-            2,
-            20,
-            21,
-            50,
-            51,
-            52,
-            53,
-            60,
-            61,
-            62,
-            63,
-            100,
-            101,
-            110,
-            120,
-            121,
-            201,
-            202,
-            203,
-            210,
-            211,
-            212,
-            300,
-            }.Contains(codeValue))
+            EErrorCodes.MivabexServiceSelectionFailed,
+            EErrorCodes.PmsWorkerSelectionFailed,
+            EErrorCodes.ApplicationSettingsMissing,
+            EErrorCodes.InvalidSettingsFile,
+            EErrorCodes.TcpServerNotFound,
+            EErrorCodes.TcpServerInitialisationFailed,
+            EErrorCodes.TcpServerAccessDenied,
+            EErrorCodes.TcpServerClosed,
+            EErrorCodes.UdpServerNotFound,
+            EErrorCodes.UdpServerInitialisationFailed,
+            EErrorCodes.UdpServerAccessDenied,
+            EErrorCodes.UdpServerClosed,
+            EErrorCodes.ConnectCloudUnavailable,
+            EErrorCodes.ConnectCloudUnauthorised,
+            EErrorCodes.ConnectCloudInvalidResponse,
+            EErrorCodes.ConnectCloudIntegrationSettingsMismatch,
+            EErrorCodes.ConnectCloudIntegrationSettingsParseFail,
+            EErrorCodes.PmsConnectionFailed,
+            EErrorCodes.PmsAuthenticationFailed,
+            EErrorCodes.PmsTechnicalError,
+            EErrorCodes.PmsArrivalRequestFailed,
+            EErrorCodes.PmsPatientFilebackRequestFailed,
+            EErrorCodes.PmsDataRequestFailed,
+            EErrorCodes.AdminCloudUnavailable,
+            }.Contains(code))
         {
             Severity = EErrorSeverity.High;
         }
