@@ -1,4 +1,5 @@
 using System;
+using QuabeVel.Constants;
 using QuabeVel.Contracts;
 using QuabeVel.Enums;
 using QuabeVel.Models;
@@ -30,8 +31,7 @@ public sealed class ErrorEmitter : IErrorEmitter
 
 	public void Emit(Exception ex, EErrorCodes code)
 	{
-		// Default expiry of 30 minutes, the same as Project.ErrorExpiryLimitMinutes.
-		Emit(ex, code, 30);
+		Emit(ex, code, Project.ErrorExpiryLimitMinutes);
 	}
 
 	public void Emit(Exception ex, EErrorCodes code, int expiryMinutes)
@@ -59,7 +59,7 @@ public sealed class ErrorEmitter : IErrorEmitter
 	public void Emit(Exception ex, EErrorCodes code, string meta)
 	{
 		// Same as the plain overload but carries extra meta text with the error.
-		Emit(ex, code, 30, meta);
+		Emit(ex, code, Project.ErrorExpiryLimitMinutes, meta);
 	}
 
 	public void Emit(Exception ex, EErrorCodes code, int expiryMinutes, string meta)

@@ -10,7 +10,7 @@ namespace QuabeVel.Errors
 
         void Emit(Exception ex, EErrorCodes code);
         void Emit(Exception ex, EErrorCodes code, DateTime expiry);
-        void Emit(Exception ex, EErrorCodes code, int expiryHours);
+        void Emit(Exception ex, EErrorCodes code, int expiryMinutes);
         void Emit(MivabexServicesError error);
         void Emit(Exception ex, EErrorCodes code, string meta);
         void Emit(Exception ex, EErrorCodes code, int expiryMinutes, string meta);
