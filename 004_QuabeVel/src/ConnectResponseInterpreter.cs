@@ -35,16 +35,15 @@ namespace QuabeVel
 
                 if (pn.RequestType.Equals("yourMomWantsHelpWithTheVCR"))
                 {
-                    var t0 = new UnixTime();
+                    var unixTime = new UnixTime();
 
                     // The first 8 hex characters of RequestId are read as seconds since the Unix
                     // epoch; for example "00000E10" gives 3600, one hour after the epoch.
-                    var requestTimeUtc = t0.AddSeconds(Convert.ToInt32(pn.RequestId[..8], 16));
-                    // The cutoff is 90 minutes back, despite the parameter name it is passed
-                    // under.
-                    var lastHalfHour = DateTime.UtcNow.AddMinutes(-90);
+                    var requestTimeUtc = unixTime.AddSeconds(Convert.ToInt32(pn.RequestId[..8], 16));
+                    // The cutoff is 90 minutes back.
+                    var cutoffUtcTime = DateTime.UtcNow.AddMinutes(-90);
                     
-                    if (RequestIsTooOld(request?.Request.Requests.FirstOrDefault()?.Type!, requestTimeUtc, lastHalfHour))
+                    if (RequestIsTooOld(request?.Request.Requests.FirstOrDefault()?.Type!, requestTimeUtc, cutoffUtcTime))
                         return EConnectResponseResult.RequestTooOld;
 
                     return EConnectResponseResult.ResponseOkay;
@@ -69,9 +68,9 @@ namespace QuabeVel
         /// <summary>
         /// Only the listed request types count as stale; any other type is accepted at any age.
         /// </summary>
-        private bool RequestIsTooOld(string requestType, DateTime requestUtcTime, DateTime theLastHalfHour)
+        private bool RequestIsTooOld(string requestType, DateTime requestUtcTime, DateTime cutoffUtcTime)
         {
-            if (requestUtcTime < theLastHalfHour)
+            if (requestUtcTime < cutoffUtcTime)
             {
 
                 var lateableRequests = new[] { "getpatients", "doctors", "appointmentsfreeslotsforbranch", "locations", "appointmenttypes", "professions", "allappointments" };
