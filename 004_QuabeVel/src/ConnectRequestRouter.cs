@@ -143,19 +143,19 @@ namespace QuabeVel
                 try
                 {
                     var handler = new PmsRequestHandler(_logger, _errorEmitter);
-                    ConnectRequestOffspringIndulgence? reponse;
+                    ConnectRequestOffspringIndulgence? response;
                     // When BlockRequests is set, requests are still answered, but through the
                     // blocking path instead of being run against the PMS.
                     if (_settings.PmsSettings.BlockRequests)
                     {
-                        reponse = handler.BlockRequest(request, worker);
+                        response = handler.BlockRequest(request, worker);
                     }
                     else
                     {
-                        reponse = handler.HandleRequest(request, worker);
+                        response = handler.HandleRequest(request, worker);
                     }
-                    if (reponse != null)
-                        responses.Add(reponse);
+                    if (response != null)
+                        responses.Add(response);
                 }
                 catch (Exception ex)
                 {

@@ -36,10 +36,10 @@ namespace QuabeVel
             }
 
             //Compare settings properties
-            var newSettings = PmsSettings.IsEqual(settings);
+            var settingsMatch = PmsSettings.IsEqual(settings);
 
             //Set when the comparison matches
-            if (newSettings)
+            if (settingsMatch)
             {
                 PmsSettings = settings;
 

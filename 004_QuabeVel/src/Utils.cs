@@ -22,7 +22,7 @@ public sealed class Utils
     {
         _log = log;
         _probeAddress = configuration["ProbeAddress"] ?? "8.8.8.8";
-        AssemblyVersion = GetAssembyFileVersion();
+        AssemblyVersion = GetAssemblyFileVersion();
         HostIPAddress = GetHostIpAddress();
         HostIPAddresses = GetHostIpAddresses();
     }
@@ -63,7 +63,7 @@ public sealed class Utils
         return new IPAddress(broadcastBytes);
     }
 
-    private string GetAssembyFileVersion()
+    private string GetAssemblyFileVersion()
     {
         try
         {

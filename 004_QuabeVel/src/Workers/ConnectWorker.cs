@@ -28,7 +28,7 @@ namespace QuabeVel.Workers
         private readonly LanvaRia _serviceManager;
         private readonly IntegrationPollingHttpClient _httpClient;
         private readonly ConnectResponseInterpreter _responseInterpreter;
-        private readonly ConnectRequestRouter _pmsRequestHandler;
+        private readonly ConnectRequestRouter _requestRouter;
         private readonly Utils _utils;
         private readonly IErrorEmitter _errorEmitter;
         private readonly IErrorHandler _errorHandler;
@@ -38,7 +38,7 @@ namespace QuabeVel.Workers
             IRequestManagerBase<ConnectRequestOffspringIndulgence> requestManager,
             LanvaRia serviceManager,
             ConnectResponseInterpreter responseInterpreter,
-            ConnectRequestRouter pmsRequestHandler,
+            ConnectRequestRouter requestRouter,
             IntegrationPollingHttpClient httpClient,
             Utils utils,
             IErrorEmitter errorEmitter,
@@ -48,7 +48,7 @@ namespace QuabeVel.Workers
             _log = log;
             _requestManager = requestManager;
             _responseInterpreter = responseInterpreter;
-            _pmsRequestHandler = pmsRequestHandler;
+            _requestRouter = requestRouter;
             _httpClient = httpClient;
             _utils = utils;
             _errorEmitter = errorEmitter;
@@ -235,7 +235,7 @@ namespace QuabeVel.Workers
                     }
 
                     // PatientName becomes the first call line.
-                    var phoneNo = requestData.PatientName;
+                    var patientName = requestData.PatientName;
                     // Example: clinician "Dr Lee" with room "3" gives "Dr Lee - 3". With an empty
                     // room it gives just "Dr Lee".
                     var text = string.IsNullOrEmpty(requestData.RoomName)
@@ -243,9 +243,9 @@ namespace QuabeVel.Workers
                         : $"{requestData.ClinicianName} - {requestData.RoomName}";
 
                     _log.LogInformation("Received call direct from Connect Cloud.");
-                    _log.LogDebug($"Caller: Connect Cloud :: Call lines: {phoneNo} :: {text}");
+                    _log.LogDebug($"Caller: Connect Cloud :: Call lines: {patientName} :: {text}");
                     var notifier = new PlayerNotifier(_log, _errorEmitter, cancellationToken);
-                    notifier.Start(phoneNo, text, false, filteredDevices, ECallSource.MivabexConnect);
+                    notifier.Start(patientName, text, false, filteredDevices, ECallSource.MivabexConnect);
                     // The error is cleared once the notifier has been started, not once devices
                     // confirm the call.
                     _errorEmitter.Resolve(EErrorCodes.PlayerCallFailed);
@@ -315,7 +315,7 @@ namespace QuabeVel.Workers
                 switch (status)
                 {
                     case EConnectResponseResult.ResponseOkay:
-                        _pmsRequestHandler.RouteRequest(connectRequest, cancellationToken);
+                        _requestRouter.RouteRequest(connectRequest, cancellationToken);
                         // A routable response shows the token was accepted, so any earlier
                         // unauthorised error is cleared.
                         _errorEmitter.Resolve(EErrorCodes.ConnectCloudUnauthorised);

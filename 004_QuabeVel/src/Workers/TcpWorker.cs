@@ -326,22 +326,22 @@ public class TcpWorker : BackgroundService
                     break;
                 }
                 case "RestartService":
-                    var serviceID = JsonSerializer.Deserialize<SocketCommand<string>>(message)!.Data;
+                    var serviceName = JsonSerializer.Deserialize<SocketCommand<string>>(message)!.Data;
 
-                    if(string.IsNullOrEmpty(serviceID))
+                    if(string.IsNullOrEmpty(serviceName))
                     {
                         break;
                     }
 
-                    _log.LogDebug($"Received request to restart service: {serviceID}.");
+                    _log.LogDebug($"Received request to restart service: {serviceName}.");
 
-                    if (serviceID == "QuabeVel")
+                    if (serviceName == "QuabeVel")
                     {
                         _appController.RestartSelf();
                         break;
                     }
 
-                    _appController.RestartService(serviceID);
+                    _appController.RestartService(serviceName);
 
                     break;
                 case "RestartComputer":
