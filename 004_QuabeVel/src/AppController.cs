@@ -106,7 +106,7 @@ namespace QuabeVel
                 using var sc = new System.ServiceProcess.ServiceController(serviceName);
                 // A service that is not installed makes Status throw, which yields the default
                 // value rather than an error.
-                return sc?.Status ?? default(ServiceControllerStatus);
+                return sc.Status;
             }
             catch (Exception)
             {

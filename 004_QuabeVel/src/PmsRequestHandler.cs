@@ -450,9 +450,6 @@ namespace QuabeVel
             //Generic error message
             var errorMessage = "Failed to fetch data.";
     
-            //Get an array containing only the ID
-            var ids = request.Ids?.Length > 0 ? request.Ids : Array.Empty<string>();
-    
             switch (request.Type)
             {
                 case "locations":

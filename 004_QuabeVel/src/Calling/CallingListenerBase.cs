@@ -81,8 +81,8 @@ public class CallingListenerBase
 
     protected async Task NotifyCloud(string lineOne, string lineTwo)
     {
-        var doctor = lineOne.ToString().Trim();
-        var patient = lineTwo.ToString().Trim();
+        var doctor = lineOne.Trim();
+        var patient = lineTwo.Trim();
 
         // Checked after trimming, so whitespace-only values are rejected too.
         if (string.IsNullOrEmpty(doctor) || string.IsNullOrEmpty(patient))

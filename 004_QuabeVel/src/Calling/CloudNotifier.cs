@@ -21,8 +21,8 @@ public class CloudNotifier
 	)
 	{
 		// Both lines are trimmed, so blank-only values count as empty.
-		var doctor = lineOne.ToString().Trim();
-		var client = lineTwo.ToString().Trim();
+		var doctor = lineOne.Trim();
+		var client = lineTwo.Trim();
 
 		if (string.IsNullOrEmpty(doctor) || string.IsNullOrEmpty(client))
 		{

@@ -43,8 +43,6 @@ namespace QuabeVel.Calling
                     udpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                     udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, _settings.CallingSettings.Port));
 
-                    var endpoint = new IPEndPoint(IPAddress.Any, 0);
-
                     var receiveResult = udpClient.ReceiveAsync(_cancellationToken);
 
                     var message = Encoding.ASCII.GetString(receiveResult.Result.Buffer);

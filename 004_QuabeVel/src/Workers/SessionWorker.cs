@@ -21,7 +21,6 @@ namespace QuabeVel.Workers
     public class SessionWorker : BackgroundService
     {
         private readonly ILogger<SessionWorker> _log;
-        private readonly LanvaRia _settingsManager;
         private readonly PmsSettingsHttpClient _settingsHttpClient;
         private readonly ISessionManager _sessionManager;
         private readonly IErrorEmitter _errorEmitter;
@@ -71,8 +70,7 @@ namespace QuabeVel.Workers
                 while (!stoppingToken.IsCancellationRequested)
                 {
                 
-                    var results = await HandleCloudHttpRequest(requestData);
-                    response = results;
+                    response = await HandleCloudHttpRequest(requestData);
 
                     if (!response.Status)
                     {
@@ -197,8 +195,7 @@ namespace QuabeVel.Workers
         {
             try
             {
-                var response = await _settingsHttpClient.SendPostRequest(requestData);
-                return response;
+                return await _settingsHttpClient.SendPostRequest(requestData);
             }
             catch (HttpRequestException e)
             {

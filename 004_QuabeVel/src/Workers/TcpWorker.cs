@@ -41,8 +41,6 @@ public class TcpWorker : BackgroundService
         _settings = serviceManager.CurrentServiceSettings;
         _appController = appController;
         _sessionManager = sessionManager;
-
-        var currentService = serviceManager.CurrentService;
     }
 
     protected override async Task ExecuteAsync(CancellationToken stoppingToken)
