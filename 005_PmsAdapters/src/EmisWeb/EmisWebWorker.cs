@@ -35,14 +35,14 @@ public sealed class EmisWebWorker : PmsWorker
         var patients = new List<PatientDemographics>();
         // Uses the same 1440/60 window as GetBookedAppointments, so patients match the booked slot
         // list. GetClinicians uses 4320, so it can see holders from bookings not returned here.
-        var astxml = _emisConnector.GetBookedPatients(_sessionId, 1440, 60);
-        if (string.IsNullOrEmpty(astxml))
+        var bookedXml = _emisConnector.GetBookedPatients(_sessionId, 1440, 60);
+        if (string.IsNullOrEmpty(bookedXml))
         {
             return Array.Empty<PatientDemographics>();
         }
 
-        var bpi = XmlParser<BookedPatients>.ParseFromString(astxml);
-        foreach (var booking in bpi.BookedList.Booked)
+        var bookedPatients = XmlParser<BookedPatients>.ParseFromString(bookedXml);
+        foreach (var booking in bookedPatients.BookedList.Booked)
         {
             var patientIdString = booking.Patient?.DBID.ToString();
             // The null-conditional yields null when Patient is missing, so the first test already
@@ -89,13 +89,13 @@ public sealed class EmisWebWorker : PmsWorker
     public override Clinician[] GetClinicians(string[] ids)
     {
         var clinicians = new List<Clinician>();
-        var astxml = _emisConnector.GetBookedPatients(_sessionId, 4320, 60);
-        if (string.IsNullOrEmpty(astxml))
+        var bookedXml = _emisConnector.GetBookedPatients(_sessionId, 4320, 60);
+        if (string.IsNullOrEmpty(bookedXml))
         {
             return Array.Empty<Clinician>();
         }
 
-        var bookedPatients = ParseXmlFromString<BookedPatients>(astxml);
+        var bookedPatients = ParseXmlFromString<BookedPatients>(bookedXml);
         var addedIds = new List<string>();
         foreach (var booked in bookedPatients?.BookedList?.Booked ?? new List<Booked>())
         {
@@ -403,7 +403,6 @@ public sealed class EmisWebWorker : PmsWorker
         var locationTypes = orgInfo.LocationTypeList.LocationType.ToList();
         foreach (var location in orgInfo.OrganisationList.Organisation)
         {
-            locationTypes.Find(type => type.DBID == location.LocationTypeId.DBID);
             var surgeryLocation = new Location
             {
                 RequestId = _requestId,

@@ -20,12 +20,12 @@ namespace PmsAdapters.EmisWeb
             XmlWriter writer = new XmlWriter("1.0", "UTF-16", null);
             XmlElement content = writer.CreateAndAppendElement("MedicalRecord", null, writer.Document);
             writer.AttachAttribute("PatientID", patientId ?? "", content);
-            XmlElement list1 = writer.CreateAndAppendElement("ConsultationList", null, content);
+            XmlElement consultationList = writer.CreateAndAppendElement("ConsultationList", null, content);
             writer.CreateAndAppendElement("AttachmentList", null, content);
 
             //Consultation (maps to Life line entry)
             //should only contain 1 element, however I have created the possibility to append more installed.
-            XmlElement consultation = writer.CreateAndAppendElement("Consultation", null, list1);
+            XmlElement consultation = writer.CreateAndAppendElement("Consultation", null, consultationList);
 
             //first section
             writer.CreateAndAppendElement("RefID", dateTime.Item1+dateTime.Item2, consultation);
@@ -69,8 +69,7 @@ namespace PmsAdapters.EmisWeb
 
 
                 writer.CreateAndAppendElement("Term", snomed.Header ?? "", header);
-                // ToString on an int never returns null, so the fallback here never applies.
-                writer.CreateAndAppendElement("RefID", refID.ToString() ?? "", eventContainer);
+                writer.CreateAndAppendElement("RefID", refID.ToString(), eventContainer);
                 writer.CreateAndAppendElement("GUID", Guid.NewGuid().ToString(), eventContainer);
 
                 writer.CreateAndAppendElement("AssignedDate", dateTime.Item1, eventContainer);

@@ -69,9 +69,8 @@ namespace PmsAdapters.SystmOne
             var functionParameters = xmlWriter.CreateAndAppendElement("FunctionParameters", null, root);
 
             // Only the date part is sent, so any time of day on minimum or maximum is dropped.
-            // ToString never returns null here, so the fallback to an empty string never applies.
-            xmlWriter.CreateAndAppendElement("MinDateTime", minimum.ToString("yyyy-MM-dd") ?? "", functionParameters);
-            xmlWriter.CreateAndAppendElement("MaxDateTime", maximum.ToString("yyyy-MM-dd") ?? "", functionParameters);
+            xmlWriter.CreateAndAppendElement("MinDateTime", minimum.ToString("yyyy-MM-dd"), functionParameters);
+            xmlWriter.CreateAndAppendElement("MaxDateTime", maximum.ToString("yyyy-MM-dd"), functionParameters);
 
             return xmlWriter.Document.InnerXml;
         }
